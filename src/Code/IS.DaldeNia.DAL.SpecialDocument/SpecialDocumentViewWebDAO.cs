@@ -79,7 +79,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             }
         }
 
-        protected string GetQueryFilterSearch(long InspectorateId, int InspectorateCode, DateTime startDate, DateTime endDate, string name,
+        protected internal string GetQueryFilterSearch(long InspectorateId, int InspectorateCode, DateTime startDate, DateTime endDate, string name,
             string serie, string number, string state, string regionWaybillNumber,string waybillNumber,  long? id)
         {
             var stringBuilder = new StringBuilder(" WHERE ");

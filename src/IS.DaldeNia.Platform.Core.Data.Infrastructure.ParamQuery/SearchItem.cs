@@ -1,0 +1,9 @@
+
+namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
+{
+    /// <summary>Значение фильтра по полю списка</summary>
+    public class SearchItem
+    {
+        public string Value { get; set; }
+    }
+}

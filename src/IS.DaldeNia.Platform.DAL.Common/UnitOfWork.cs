@@ -1,0 +1,11 @@
+
+namespace IS.DaldeNia.Platform.DAL.Common
+{
+    public class UnitOfWork : UnitOfWorkBase
+    {
+        public UnitOfWork(bool trackerEnabled = true)
+            : base(trackerEnabled)
+        {
+        }
+    }
+}
