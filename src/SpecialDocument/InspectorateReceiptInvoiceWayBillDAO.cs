@@ -112,7 +112,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 			}
 			for (int i = 0, j = res.InspectorateSpecialDocumentBlock.Count; i < j; i++)
 			{
-				new InspectorateSpecialDocumentBlockDAO(_unitOfWork).Delete(res.InspectorateSpecialDocumentBlock.ElementAt(0));
+				new InspectorateSpecialDocumentBlockDAO(_unitOfWork).Delete(res.InspectorateSpecialDocumentBlock.ElementAt(0).Id);
 			}
 			DbSet.Remove(GetByIdWithoutItems(id));
 		}
