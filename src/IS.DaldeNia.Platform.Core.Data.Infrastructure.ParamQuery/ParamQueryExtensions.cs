@@ -56,7 +56,8 @@ namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
                     return DateTime.TryParse(search, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
                         && ((DateTime)value).Date == date.Date;
                 case "number":
-                    return Convert.ToString(value, CultureInfo.InvariantCulture) == search.Trim();
+                    return decimal.TryParse(search, NumberStyles.Number, CultureInfo.InvariantCulture, out var number)
+                        && Convert.ToDecimal(value, CultureInfo.InvariantCulture) == number;
                 default:
                     return value.ToString().IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0;
             }
