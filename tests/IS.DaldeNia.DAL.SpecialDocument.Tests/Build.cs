@@ -63,5 +63,19 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             _uow.SaveChanges();
             return entity;
         }
+
+        /// <summary>Issues documents start..end of the block to the inspector's inspectorate, each in state 2.</summary>
+        public InspectorateSpecialDocumentBlock IssueToInspectorate(SpecialDocumentBlock block, int start, int end, Inspector inspector, DateTime? date = null)
+        {
+            var waybill = new InspectorateReceiptInvoiceWaybill { Number = "1", OperationDate = date ?? Day.AddDays(1), Inspector = inspector, IssueInspector = RegionInspector };
+            var part = new InspectorateSpecialDocumentBlock { StartNumber = start, EndNumber = end, SpecialDocumentBlock = block, InspectorateReceiptInvoiceWaybill = waybill };
+            waybill.InspectorateSpecialDocumentBlock.Add(part);
+            foreach (var document in block.SpecialDocument.Where(x => x.Number >= start && x.Number <= end))
+            {
+                document.SpecialDocumentState.Add(new SpecialDocumentState(waybill.OperationDate, (long)SpecialDocumentStateTypeEnum.OnInspectorateStorage, document, null, inspector));
+            }
+
+            return Save(part);
+        }
     }
 }
