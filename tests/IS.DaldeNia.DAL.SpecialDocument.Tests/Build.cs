@@ -65,21 +65,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         }
 
         /// <summary>Issues documents start..end of the block to the inspector's inspectorate: a waybill, its block row, state 2 on each document.</summary>
-        public InspectorateSpecialDocumentBlock IssueToInspectorate(SpecialDocumentBlock block, int start, int end, Inspector inspector, DateTime date)
-        {
-            var waybill = new InspectorateReceiptInvoiceWaybill { Number = start.ToString(), OperationDate = date, Inspector = inspector, IssueInspector = RegionInspector };
-            var item = new InspectorateSpecialDocumentBlock { StartNumber = start, EndNumber = end, SpecialDocumentBlock = block, InspectorateReceiptInvoiceWaybill = waybill };
-            waybill.InspectorateSpecialDocumentBlock.Add(item);
-            foreach (var document in block.SpecialDocument.Where(x => x.Number >= start && x.Number <= end))
-            {
-                document.SpecialDocumentState.Add(new SpecialDocumentState(date, (long)SpecialDocumentStateTypeEnum.OnInspectorateStorage, document, null, inspector));
-            }
-
-            return Save(item);
-        /// <summary>Issues documents start..end of the block to the inspector's inspectorate, each in state 2.</summary>
         public InspectorateSpecialDocumentBlock IssueToInspectorate(SpecialDocumentBlock block, int start, int end, Inspector inspector, DateTime? date = null)
         {
-            var waybill = new InspectorateReceiptInvoiceWaybill { Number = "1", OperationDate = date ?? Day.AddDays(1), Inspector = inspector, IssueInspector = RegionInspector };
+            var waybill = new InspectorateReceiptInvoiceWaybill { Number = start.ToString(), OperationDate = date ?? Day.AddDays(1), Inspector = inspector, IssueInspector = RegionInspector };
             var part = new InspectorateSpecialDocumentBlock { StartNumber = start, EndNumber = end, SpecialDocumentBlock = block, InspectorateReceiptInvoiceWaybill = waybill };
             waybill.InspectorateSpecialDocumentBlock.Add(part);
             foreach (var document in block.SpecialDocument.Where(x => x.Number >= start && x.Number <= end))
