@@ -210,3 +210,10 @@ ALTER TABLE specialdocumentstatetypeset ALTER COLUMN id RESTART WITH 100;
 ALTER TABLE writeofftypeset ALTER COLUMN id RESTART WITH 100;
 ALTER TABLE regionoptionset ALTER COLUMN id RESTART WITH 100;
 -- end of reference rows
+
+-- issue 6: write-off acts
+-- The register of write-off acts (WriteOffActViewDAO): an act with the inspectorate of its inspector.
+CREATE VIEW vwWriteOffAct AS
+SELECT a.Id, i.Inspectorate_Id, a.Number, a.OperationDate
+FROM WriteOffActSet a
+JOIN InspectorSet i ON i.Id = a.Inspector_Id;

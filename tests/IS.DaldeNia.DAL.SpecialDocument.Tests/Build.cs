@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 
@@ -62,6 +63,24 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             _uow.DbSet<T>().Add(entity);
             _uow.SaveChanges();
             return entity;
+        }
+
+        /// <summary>A write-off act (type 1 unless given).</summary>
+        public WriteOffAct Act(Inspector inspector, int number, DateTime date, long type = 1)
+        {
+            return Save(new WriteOffAct { Number = number, DocumentDate = date, OperationDate = date, Inspector = inspector, WriteOffType = _uow.DbSet<WriteOffType>().Find(type) });
+        }
+
+        /// <summary>An act's item: its documents get the states given (6 unless given) on the act's date.</summary>
+        public WriteOffItem Item(WriteOffAct act, SpecialDocumentBlock block, int start, int end, params long[] states)
+        {
+            var item = new WriteOffItem { WriteOffAct = act, SpecialDocumentBlock = block, StartNumber = start, EndNumber = end };
+            act.WriteOffItem.Add(item);
+            foreach (var document in block.SpecialDocument.Where(x => x.Number >= start && x.Number <= end))
+                foreach (var type in states.Length == 0 ? new long[] { 6 } : states)
+                    document.SpecialDocumentState.Add(new SpecialDocumentState(act.OperationDate, type, document, null, act.Inspector));
+            _uow.SaveChanges();
+            return item;
         }
     }
 }
