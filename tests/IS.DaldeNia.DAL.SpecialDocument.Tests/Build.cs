@@ -77,6 +77,8 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             }
 
             return Save(part);
+        }
+
         /// <summary>A write-off act (type 1 unless given).</summary>
         public WriteOffAct Act(Inspector inspector, int number, DateTime date, long type = 1)
         {
