@@ -210,3 +210,183 @@ ALTER TABLE specialdocumentstatetypeset ALTER COLUMN id RESTART WITH 100;
 ALTER TABLE writeofftypeset ALTER COLUMN id RESTART WITH 100;
 ALTER TABLE regionoptionset ALTER COLUMN id RESTART WITH 100;
 -- end of reference rows
+
+-- issue 9: reports on an inspectorate's forms (SpecialDocumentReportDAO, first half)
+-- A document belongs to the inspectorate of the inspector of its state; a NULL inspectorate means all of them.
+-- StateType is the kind of a state in the reports: 3 transferred to a trading organization, 4 given out, declared
+-- unfit or given into production (state types 4, 5, 7), 5 written off (6); otherwise the state type id.
+
+-- Journal of receipts: one row per block of an inspectorate receipt waybill dated within the period.
+-- Both callers pass the flag as NULL or 0: it selects nothing here.
+CREATE FUNCTION fnReportSpecialDocumentReceiptInspectorate(p_start timestamp, p_end timestamp, p_inspectorate_id bigint, p_flag integer)
+RETURNS TABLE (OperationDate timestamp, WayBill_Id bigint, WayBillNumber text, Inspectorate_Id bigint, InspectorateName text,
+               InspectorateCode integer, InspectorName text, Subtype_Id bigint, SubType text, Serie text, StartNumber integer,
+               EndNumber integer, Count integer, Price numeric, Sum numeric)
+LANGUAGE sql AS $$
+    SELECT w.operationdate, w.id, w.number, i.id, i.name, i.code, concat_ws(' ', r.surname, r.firstname, r.middlename),
+           b.subtype_id, st.name, b.serie, ib.startnumber, ib.endnumber, ib.endnumber - ib.startnumber + 1, b.price,
+           (ib.endnumber - ib.startnumber + 1) * b.price
+    FROM inspectoratereceiptinvoicewaybillset w
+    JOIN inspectorset r ON r.id = w.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    JOIN inspectoratespecialdocumentblockset ib ON ib.inspectoratereceiptinvoicewaybill_id = w.id
+    JOIN specialdocumentblockset b ON b.id = ib.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    WHERE w.operationdate BETWEEN p_start AND p_end AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
+$$;
+
+-- Transfers to trading organizations: one row per document transferred (state 3) within the period.
+-- Both callers pass the flag as 0: it selects nothing here.
+CREATE FUNCTION fnReportSpecialDocumentTransfer(p_start timestamp, p_end timestamp, p_inspectorate_id bigint, p_flag integer)
+RETURNS TABLE (OperationDate timestamp, SpecialDocument_Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer,
+               Price numeric, Description text, Inspectorate_Id bigint, InspectorateName text, InspectorateCode integer,
+               InspectorName text)
+LANGUAGE sql AS $$
+    SELECT s.changedate, d.id, b.subtype_id, st.name, b.serie, d.number, b.price, s.description, i.id, i.name, i.code,
+           concat_ws(' ', r.surname, r.firstname, r.middlename)
+    FROM specialdocumentstateset s
+    JOIN specialdocumentset d ON d.id = s.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN inspectorset r ON r.id = s.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE s.specialdocumentstatetype_id = 3 AND s.changedate BETWEEN p_start AND p_end
+      AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
+$$;
+
+-- Write-offs: one row per item (numbers of one block) of the write-off acts whose operation date is within the period.
+CREATE FUNCTION fnReportWriteOffSpecialDocument(p_start timestamp, p_end timestamp, p_inspectorate_id bigint)
+RETURNS TABLE (OperationDate timestamp, DocumentDate timestamp, WriteOffAct_Id bigint, ActNumber integer, Reason text,
+               Subtype_Id bigint, SubType text, Serie text, StartNumber integer, EndNumber integer, Count integer,
+               Price numeric, Sum numeric, Inspectorate_Id bigint, InspectorateName text, InspectorateCode integer,
+               InspectorName text)
+LANGUAGE sql AS $$
+    SELECT a.operationdate, a.documentdate, a.id, a.number, t.name, b.subtype_id, st.name, b.serie, wi.startnumber,
+           wi.endnumber, wi.endnumber - wi.startnumber + 1, b.price, (wi.endnumber - wi.startnumber + 1) * b.price,
+           i.id, i.name, i.code, concat_ws(' ', r.surname, r.firstname, r.middlename)
+    FROM writeoffactset a
+    JOIN writeoffitemset wi ON wi.writeoffact_id = a.id
+    JOIN specialdocumentblockset b ON b.id = wi.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    LEFT JOIN writeofftypeset t ON t.id = a.writeofftype_id
+    JOIN inspectorset r ON r.id = a.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE a.operationdate BETWEEN p_start AND p_end AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
+$$;
+
+-- One row per document:
+-- flag 0: the documents on hand (on the inspectorate's storage or declared unfit) by their last state within [from, to];
+-- flag 1: the documents received on the inspectorate's receipt waybills dated within [from, to], with their last state
+-- by "to" (so that the report counts those since written off or declared unfit) and the waybill.
+CREATE FUNCTION fnReportSpecialDocumentBlockByInspectorate(p_inspectorate_id bigint, p_from timestamp, p_to timestamp, p_flag integer)
+RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
+               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
+               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer,
+               WayBill_Id bigint, WayBillNumber text, WayBillOperationDate timestamp)
+LANGUAGE sql AS $$
+    SELECT d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id,
+           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code,
+           NULL::bigint, NULL::text, NULL::timestamp
+    FROM specialdocumentset d
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
+                  JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
+                  WHERE x.specialdocument_id = d.id AND x.changedate BETWEEN p_from AND p_to
+                  ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
+    JOIN inspectorset r ON r.id = s.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE p_flag = 0 AND s.specialdocumentstatetype_id IN (2, 5)
+      AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
+    UNION ALL
+    (SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id,
+           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code,
+           w.id, w.number, w.operationdate
+    FROM inspectoratereceiptinvoicewaybillset w
+    JOIN inspectorset r ON r.id = w.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    JOIN inspectoratespecialdocumentblockset ib ON ib.inspectoratereceiptinvoicewaybill_id = w.id
+    JOIN specialdocumentblockset b ON b.id = ib.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN specialdocumentset d ON d.specialdocumentblock_id = b.id AND d.number BETWEEN ib.startnumber AND ib.endnumber
+    LEFT JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
+                       JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
+                       WHERE x.specialdocument_id = d.id AND x.changedate <= p_to
+                       ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
+    WHERE p_flag = 1 AND w.operationdate BETWEEN p_from AND p_to
+      AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
+    ORDER BY d.id, w.operationdate DESC)
+$$;
+
+-- The documents that left the inspectorate within [from, to]: one row per document, by its last state of type
+-- 3, 4, 6 or 7 (transferred, given out, written off, given into production) set within the period.
+CREATE FUNCTION fnReportSpecialDocumentBlockByInspectorateForGave(p_inspectorate_id bigint, p_from timestamp, p_to timestamp)
+RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
+               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
+               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
+LANGUAGE sql AS $$
+    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id,
+           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    JOIN specialdocumentset d ON d.id = s.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN inspectorset r ON r.id = s.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE s.specialdocumentstatetype_id IN (3, 4, 6, 7) AND s.changedate BETWEEN p_from AND p_to
+      AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
+    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+$$;
+
+-- The same for form 63: the documents declared unfit (5) within the period are taken too.
+CREATE FUNCTION fnReportSpecialDocumentBlockByInspectorateForGave63(p_inspectorate_id bigint, p_from timestamp, p_to timestamp)
+RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
+               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
+               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
+LANGUAGE sql AS $$
+    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id,
+           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    JOIN specialdocumentset d ON d.id = s.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN inspectorset r ON r.id = s.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE s.specialdocumentstatetype_id IN (3, 4, 5, 6, 7) AND s.changedate BETWEEN p_from AND p_to
+      AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
+    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+$$;
+
+-- Moving of documents: one row per state set within the period by the inspectorate's inspectors (of the subtype, if given).
+CREATE FUNCTION fnReportSpecialDocumentMoving(p_inspectorate_id bigint, p_start timestamp, p_end timestamp, p_subtype_id bigint)
+RETURNS TABLE (Id bigint, Name text, Serie text, Number integer, State text, StateTypeId bigint, ChangeDate timestamp,
+               InspectorName text, Inspectorate_Id bigint)
+LANGUAGE sql AS $$
+    SELECT d.id, st.name, b.serie, d.number, t.name, t.id, s.changedate, concat_ws(' ', r.surname, r.firstname, r.middlename), r.inspectorate_id
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    JOIN specialdocumentset d ON d.id = s.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN inspectorset r ON r.id = s.inspector_id
+    WHERE s.changedate BETWEEN p_start AND p_end AND (p_inspectorate_id IS NULL OR r.inspectorate_id = p_inspectorate_id)
+      AND (p_subtype_id IS NULL OR b.subtype_id = p_subtype_id)
+$$;
+
+-- The same, only the states of giving out: 3, 4, 7 (transferred, given out, given into production).
+CREATE FUNCTION fnReportSpecialDocumentGiven(p_inspectorate_id bigint, p_start timestamp, p_end timestamp, p_subtype_id bigint)
+RETURNS TABLE (Id bigint, Name text, Serie text, Number integer, State text, StateTypeId bigint, ChangeDate timestamp,
+               InspectorName text, Inspectorate_Id bigint)
+LANGUAGE sql AS $$
+    SELECT * FROM fnReportSpecialDocumentMoving(p_inspectorate_id, p_start, p_end, p_subtype_id) WHERE StateTypeId IN (3, 4, 7)
+$$;
