@@ -63,5 +63,20 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             _uow.SaveChanges();
             return entity;
         }
+
+        /// <summary>Issues documents start..end of the block to the inspector's inspectorate on a receipt waybill: they get state 2.</summary>
+        public InspectorateSpecialDocumentBlock IssueToInspectorate(SpecialDocumentBlock block, int start, int end, Inspector inspector, DateTime date)
+        {
+            var waybill = new InspectorateReceiptInvoiceWaybill { Number = "I" + start, OperationDate = date, Inspector = inspector, IssueInspector = RegionInspector };
+            var item = new InspectorateSpecialDocumentBlock { StartNumber = start, EndNumber = end, SpecialDocumentBlock = block, InspectorateReceiptInvoiceWaybill = waybill };
+            waybill.InspectorateSpecialDocumentBlock.Add(item);
+            foreach (var document in block.SpecialDocument.Where(x => x.Number >= start && x.Number <= end))
+            {
+                document.SpecialDocumentState.Add(new SpecialDocumentState(date, 2, document, null, inspector));
+            }
+
+            Save(waybill);
+            return item;
+        }
     }
 }
