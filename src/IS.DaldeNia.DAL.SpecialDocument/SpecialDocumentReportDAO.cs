@@ -449,8 +449,8 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     res.Block = item;
                     res.Block.EndNumber = item.EndNumber ?? item.Number;
                     res.GaveSpecialDocumentBlock = 0;
-                    res.RemainsOnEndDay = 0;
-                    res.RemainsOnStartDay = res.Block.Count;
+                    res.RemainsOnEndDay = res.Block.Count;
+                    res.RemainsOnStartDay = 0;
 
 					result.Add(res);
 				}
@@ -477,9 +477,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
                     res.Block = item;
                     res.Block.EndNumber = item.EndNumber ?? item.Number;
-                    res.GaveSpecialDocumentBlock = 0;
+                    res.GaveSpecialDocumentBlock = res.Block.Count;
                     res.RemainsOnEndDay = 0;
-                    res.RemainsOnStartDay = res.Block.Count;
+                    res.RemainsOnStartDay = 0;
 
 					result.Add(res);
 				}

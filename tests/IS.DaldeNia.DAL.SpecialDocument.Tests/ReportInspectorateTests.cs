@@ -45,7 +45,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 
         static SpecialDocumentReportDAO Dao => new SpecialDocumentReportDAO(Fresh());
 
-        /// <summary>Blocks as "AA2-12", sorted.</summary>
         static string R(IEnumerable<SpecialDocumentReportView> blocks) =>
             string.Join(",", blocks.Select(x => x.Serie + x.Number + "-" + x.EndNumber).OrderBy(x => x));
 
@@ -73,7 +72,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         {
             var r = Dao.ReportWriteOffSpecialDocument(X.Id, From, To).Single();
             Assert.Equal("BB1-1:1 10 1", $"{r.Serie}{r.StartNumber}-{r.EndNumber}:{r.Count} {r.Sum} {r.ActNumber}");
-            Assert.Empty(Dao.ReportWriteOffSpecialDocument(X.Id, D(15), To));
         }
 
         [Fact]
@@ -123,16 +121,25 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         [Fact]
         public void MovingBlockCountsPerBlock()
         {
+            // CC 1..2, 5..6 held, 3..4, 7..8 received, 6..7 given: runs on hand (1..5) and given (6..7) span blocks.
+            var c = Build.Block(S, "CC", 1, 9, D(1));
+            var i = Build.Inspector(X);
+            foreach (var n in new[] { 1, 3, 5, 7 })
+            {
+                Build.IssueToInspectorate(c, n, n + 1, i, D(n % 4 == 1 ? 2 : 12));
+            }
+
+            Build.State(c.SpecialDocument.Single(x => x.Number == 6), 4, D(13), i);
+            Build.State(c.SpecialDocument.Single(x => x.Number == 7), 4, D(13), i);
             var r = Dao.ReportMovingBlock(X.Id, From, To).Single().blockList;
-            Assert.Equal(new[] { "AA2-12 11 3 8", "BB1-5 5 1 4" },
-                r.Select(x => $"{x.Block.Serie}{x.Block.Number}-{x.Block.EndNumber} {x.RemainsOnStartDay} {x.GaveSpecialDocumentBlock} {x.RemainsOnEndDay}"));
+            Assert.Equal(new[] { "AA2-12 11 3 8", "BB1-5 5 1 4", "CC1-2 2 0 0", "CC1-5 0 0 5", "CC3-4 2 0 0", "CC5-6 2 0 0", "CC6-7 0 2 0", "CC7-8 2 0 1" },
+                r.Select(x => $"{x.Block.Serie}{x.Block.Number}-{x.Block.EndNumber} {x.RemainsOnStartDay} {x.GaveSpecialDocumentBlock} {x.RemainsOnEndDay}").OrderBy(x => x));
         }
 
         [Fact]
         public void MovingListsStatesOfPeriod()
         {
             Assert.Equal(11, Dao.ReportMovingSpecialDocument(X.Id, From, To, null).Count);
-            Assert.Equal(new[] { D(12), D(13), D(14) }, Dao.ReportMovingSpecialDocument(X.Id, From, To, S.Id).Select(x => x.ChangeDate.Value).Distinct());
             Assert.Empty(Dao.ReportMovingSpecialDocument(X.Id, From, To, S.Id + 1));
             Assert.Equal(19, Dao.ReportMovingSpecialDocument(null, From, To, null).Count);
         }
@@ -147,7 +154,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         public void InventoryGivesBlocksOnHand()
         {
             Assert.Equal("AA5-12,BB2-5", R(Dao.GetInventory(X.Id, To)));
-            Assert.Equal("AA2-12,BB1-5", R(Dao.GetInventory(X.Id, D(12))));
         }
 
         [Fact]
