@@ -210,3 +210,158 @@ ALTER TABLE specialdocumentstatetypeset ALTER COLUMN id RESTART WITH 100;
 ALTER TABLE writeofftypeset ALTER COLUMN id RESTART WITH 100;
 ALTER TABLE regionoptionset ALTER COLUMN id RESTART WITH 100;
 -- end of reference rows
+
+-- issue 5: register of documents, storage remains, state history, documents in a wrong state, forms by car
+-- The state of each document on a date: its last state up to that date, by ChangeDate, then the type's Level
+-- (SpecialDocument.CurrentState), then Id; with the inspectorate of the inspector who set it (the holder).
+CREATE FUNCTION fnSpecialDocumentLastState(p_date timestamp)
+RETURNS TABLE (SpecialDocument_Id bigint, Id bigint, ChangeDate timestamp, StateType_Id bigint, State text,
+               Inspector_Id bigint, Inspectorate_Id bigint)
+LANGUAGE sql STABLE AS $$
+    SELECT DISTINCT ON (s.specialdocument_id) s.specialdocument_id, s.id, s.changedate, t.id, t.name, s.inspector_id, i.inspectorate_id
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    LEFT JOIN inspectorset i ON i.id = s.inspector_id
+    WHERE s.changedate <= p_date
+    ORDER BY s.specialdocument_id, s.changedate DESC, t.level DESC, s.id DESC
+$$;
+
+-- Register of documents (SpecialDocumentView): each document whose state at the end of the period was set within
+-- the period, with that state, its holder, the region receipt waybill of its block and the last inspectorate
+-- receipt waybill that gave it out (Waybill). The region sees every holder; an inspectorate, what it holds.
+-- The search reads the same rows.
+CREATE TYPE tSpecialDocument AS (Id bigint, Name text, Serie text, Number integer, NumberFormatted text, State text,
+    ChangeDate timestamp, RegionWaybillNumber text, Waybill text, Inspectorate_Id bigint, Inspectorate text, Inspector text,
+    Subtype_Id bigint, SpecialDocumentBlock_Id bigint);
+
+CREATE FUNCTION fnSpecialDocumentForRegion(p_start timestamp, p_end timestamp) RETURNS SETOF tSpecialDocument
+LANGUAGE sql STABLE AS $$
+    SELECT d.id, st.name, b.serie, d.number, d.number::text, s.state, s.changedate, r.number,
+           (SELECT w.number FROM inspectoratespecialdocumentblockset ib
+            JOIN inspectoratereceiptinvoicewaybillset w ON w.id = ib.inspectoratereceiptinvoicewaybill_id
+            WHERE ib.specialdocumentblock_id = b.id AND d.number BETWEEN ib.startnumber AND ib.endnumber AND w.operationdate <= p_end
+            ORDER BY w.operationdate DESC, w.id DESC LIMIT 1),
+           s.inspectorate_id, ins.name, concat_ws(' ', i.surname, i.firstname, i.middlename), st.id, b.id
+    FROM specialdocumentset d
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    LEFT JOIN regionreceiptinvoicewaybillset r ON r.id = b.receiptinvoicewaybill_id
+    JOIN fnSpecialDocumentLastState(p_end) s ON s.specialdocument_id = d.id
+    LEFT JOIN inspectorset i ON i.id = s.inspector_id
+    LEFT JOIN inspectorateset ins ON ins.id = s.inspectorate_id
+    WHERE s.changedate >= p_start
+$$;
+
+CREATE FUNCTION fnSpecialDocument(p_start timestamp, p_end timestamp, p_inspectorate_id bigint) RETURNS SETOF tSpecialDocument
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM fnSpecialDocumentForRegion(p_start, p_end) WHERE inspectorate_id = p_inspectorate_id
+$$;
+
+CREATE FUNCTION fnSpecialDocumentSearchForRegion(p_start timestamp, p_end timestamp) RETURNS SETOF tSpecialDocument
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM fnSpecialDocumentForRegion(p_start, p_end)
+$$;
+
+CREATE FUNCTION fnSpecialDocumentSearch(p_start timestamp, p_end timestamp, p_inspectorate_id bigint) RETURNS SETOF tSpecialDocument
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM fnSpecialDocument(p_start, p_end, p_inspectorate_id)
+$$;
+
+CREATE VIEW specialdocumentviewset AS SELECT * FROM fnSpecialDocumentForRegion('-infinity', 'infinity');
+
+-- Storage remains (StorageRemainsView), a row per block: a document is on the storage of an inspectorate when its
+-- state (fnSpecialDocumentLastState) is a storage state (1 На складе, 2 На складе инспекции, 8 Приход,
+-- 9 Приход на центральный склад) set by an inspector of that inspectorate. StartResidue: on storage just before the
+-- period; Receipt: came to storage within the period; Expense: left it; Residue: on storage at the end.
+-- The region's remains sum those of every inspectorate, the central store's included.
+CREATE TYPE tStorageRemains AS (Id bigint, Inspectorate_Id bigint, Inspectorate text, Subtype_Id bigint, Subtype text,
+    Serie text, StartNumber integer, EndNumber integer, StartResidue integer, Receipt integer, Expense integer, Residue integer);
+
+CREATE FUNCTION fnStorageRemainsInspectorate(p_start timestamp, p_end timestamp, p_inspectorate_id bigint) RETURNS SETOF tStorageRemains
+LANGUAGE sql STABLE AS $$
+    SELECT b.id, ins.id, ins.name, st.id, st.name, b.serie, b.startnumber, b.endnumber, count(s0.id)::int,
+           (count(*) - count(s0.id))::int, (count(*) - count(s1.id))::int, count(s1.id)::int
+    FROM specialdocumentset d
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN inspectorateset ins ON ins.id = p_inspectorate_id
+    LEFT JOIN fnSpecialDocumentLastState(p_start - interval '1 microsecond') s0
+        ON s0.specialdocument_id = d.id AND s0.inspectorate_id = ins.id AND s0.statetype_id IN (1, 2, 8, 9)
+    LEFT JOIN fnSpecialDocumentLastState(p_end) s1
+        ON s1.specialdocument_id = d.id AND s1.inspectorate_id = ins.id AND s1.statetype_id IN (1, 2, 8, 9)
+    WHERE s0.id IS NOT NULL OR EXISTS (SELECT 1 FROM specialdocumentstateset s JOIN inspectorset i ON i.id = s.inspector_id
+        WHERE s.specialdocument_id = d.id AND s.specialdocumentstatetype_id IN (1, 2, 8, 9) AND i.inspectorate_id = ins.id
+          AND s.changedate BETWEEN p_start AND p_end)
+    GROUP BY b.id, ins.id, st.id
+$$;
+
+CREATE FUNCTION fnStorageRemainsRegion(p_start timestamp, p_end timestamp) RETURNS SETOF tStorageRemains
+LANGUAGE sql STABLE AS $$
+    SELECT r.id, NULL::bigint, NULL::text, r.subtype_id, r.subtype, r.serie, r.startnumber, r.endnumber,
+           sum(r.startresidue)::int, sum(r.receipt)::int, sum(r.expense)::int, sum(r.residue)::int
+    FROM inspectorateset i, fnStorageRemainsInspectorate(p_start, p_end, i.id) r
+    GROUP BY r.id, r.subtype_id, r.subtype, r.serie, r.startnumber, r.endnumber
+$$;
+
+CREATE VIEW storageremainsviewset AS SELECT * FROM fnStorageRemainsRegion('-infinity', 'infinity');
+
+-- State history of a document (SpecialDocumentStateHistoryView): a row per state (Id = the state's), in order, with
+-- the inspector who set it and his inspectorate.
+CREATE FUNCTION fnSpecialDocumentStateHistory(p_document_id bigint)
+RETURNS TABLE (Id bigint, Inspectorate_Id bigint, Inspectorate text, Inspector text, Subtype text, Serie text, Number integer,
+               State text, ChangeDate timestamp, Description text)
+LANGUAGE sql STABLE AS $$
+    SELECT s.id, i.inspectorate_id, ins.name, concat_ws(' ', i.surname, i.firstname, i.middlename), st.name, b.serie, d.number,
+           t.name, s.changedate, s.description
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    JOIN specialdocumentset d ON d.id = s.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    LEFT JOIN inspectorset i ON i.id = s.inspector_id
+    LEFT JOIN inspectorateset ins ON ins.id = i.inspectorate_id
+    WHERE s.specialdocument_id = p_document_id
+    ORDER BY s.changedate, t.level, s.id
+$$;
+
+-- Documents in a wrong state (SpecialDocumentStateHistoryView, Id = the document's). The storage of a document is the
+-- inspectorate that received it on its last inspectorate receipt waybill, or, where none gave it out, the one of its
+-- region receipt waybill (the central store). Its state is wrong when its current state was set by an inspector of
+-- another inspectorate than its storage (a form given out to an inspectorate but still on the central store, or one
+-- handled where it was never given). Inspectorate_Id: the storage; Inspectorate, Inspector: who set the state.
+CREATE VIEW vwSpecialDocumentStateNotCorrectState AS
+    SELECT d.id, w.inspectorate_id, si.code AS InspectorateCode, ins.name AS Inspectorate,
+           concat_ws(' ', i.surname, i.firstname, i.middlename) AS Inspector, st.name AS Subtype, b.serie, d.number,
+           s.state, s.changedate
+    FROM specialdocumentset d
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN fnSpecialDocumentLastState('infinity') s ON s.specialdocument_id = d.id
+    CROSS JOIN LATERAL (SELECT coalesce(
+        (SELECT wi.inspectorate_id FROM inspectoratespecialdocumentblockset ib
+         JOIN inspectoratereceiptinvoicewaybillset iw ON iw.id = ib.inspectoratereceiptinvoicewaybill_id
+         JOIN inspectorset wi ON wi.id = iw.inspector_id
+         WHERE ib.specialdocumentblock_id = b.id AND d.number BETWEEN ib.startnumber AND ib.endnumber
+         ORDER BY iw.operationdate DESC, iw.id DESC LIMIT 1),
+        (SELECT ri.inspectorate_id FROM regionreceiptinvoicewaybillset r JOIN inspectorset ri ON ri.id = r.inspector_id
+         WHERE r.id = b.receiptinvoicewaybill_id)) AS inspectorate_id) w
+    JOIN inspectorateset si ON si.id = w.inspectorate_id
+    LEFT JOIN inspectorset i ON i.id = s.inspector_id
+    LEFT JOIN inspectorateset ins ON ins.id = s.inspectorate_id
+    WHERE s.inspectorate_id IS DISTINCT FROM w.inspectorate_id;
+
+CREATE VIEW vwSpecialDocumentStateNotCorrectStateForCentralStore AS
+    SELECT * FROM vwSpecialDocumentStateNotCorrectState WHERE InspectorateCode = 0;
+
+-- Forms used by the operations on a car up to a date (SpecialDocumentAggregateView).
+CREATE FUNCTION fnSpecialDocumentByCar(p_date timestamp, p_car_id bigint)
+RETURNS TABLE (Id bigint, Operation_Id bigint, OperationDate timestamp, Subtype text, Serie text, Number integer)
+LANGUAGE sql STABLE AS $$
+    SELECT d.id, o.id, o.operationdate, st.name, b.serie, d.number
+    FROM operationset o
+    JOIN operationspecialdocumentset od ON od.operation_id = o.id
+    JOIN specialdocumentset d ON d.id = od.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    WHERE o.car_id = p_car_id AND o.operationdate <= p_date
+$$;

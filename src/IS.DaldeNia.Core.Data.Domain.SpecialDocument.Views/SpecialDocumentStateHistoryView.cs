@@ -9,6 +9,10 @@ namespace IS.DaldeNia.Core.Data.Domain.SpecialDocument.Views
 
         public long? Inspectorate_Id { get; set; }
 
+        public string Inspectorate { get; set; }
+
+        public string Inspector { get; set; }
+
         public string Subtype { get; set; }
 
         public string Serie { get; set; }
@@ -18,5 +22,7 @@ namespace IS.DaldeNia.Core.Data.Domain.SpecialDocument.Views
         public string State { get; set; }
 
         public DateTime? ChangeDate { get; set; }
+
+        public string Description { get; set; }
     }
 }

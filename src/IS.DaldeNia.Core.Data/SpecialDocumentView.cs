@@ -22,5 +22,15 @@ namespace IS.DaldeNia.Core.Data
         public string RegionWaybillNumber { get; set; }
 
         public string Waybill { get; set; }
+
+        public long? Inspectorate_Id { get; set; }
+
+        public string Inspectorate { get; set; }
+
+        public string Inspector { get; set; }
+
+        public long? Subtype_Id { get; set; }
+
+        public long? SpecialDocumentBlock_Id { get; set; }
     }
 }

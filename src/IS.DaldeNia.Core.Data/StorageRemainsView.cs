@@ -8,6 +8,10 @@ namespace IS.DaldeNia.Core.Data
 
         public long? Inspectorate_Id { get; set; }
 
+        public string Inspectorate { get; set; }
+
+        public long? Subtype_Id { get; set; }
+
         public string Subtype { get; set; }
 
         public string Serie { get; set; }
@@ -15,6 +19,12 @@ namespace IS.DaldeNia.Core.Data
         public int? StartNumber { get; set; }
 
         public int? EndNumber { get; set; }
+
+        public int? StartResidue { get; set; }
+
+        public int? Receipt { get; set; }
+
+        public int? Expense { get; set; }
 
         public int? Residue { get; set; }
     }
