@@ -32,14 +32,16 @@ namespace IS.DaldeNia.Platform.DAL.Common
             }
         }
 
-        /// <summary>Без УСМТ: отмеченные бланки получают состояние "Приход" у держателя их последнего состояния</summary>
+        /// <summary>Без УСМТ: отмеченные бланки получают состояние "Приход" (на центральном складе - "Приход на центральный склад")
+        /// у держателя их последнего состояния</summary>
         public void SaveNoUsmtStatus(IEnumerable<long> ids)
         {
             foreach (var id in ids)
             {
                 var document = GetById(id);
-                document.SpecialDocumentState.Add(new SpecialDocumentState(DateTime.Now, (long)EStateId.EntrySD, document, null,
-                    document.CurrentState?.Inspector));
+                var inspector = document.CurrentState?.Inspector;
+                document.SpecialDocumentState.Add(new SpecialDocumentState(DateTime.Now,
+                    (long)(inspector?.Inspectorate.Code == 0 ? EStateId.EntrySDCS : EStateId.EntrySD), document, null, inspector));
             }
 
             _unitOfWork.SaveChanges();
