@@ -63,5 +63,13 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             _uow.SaveChanges();
             return entity;
         }
+
+        /// <summary>An inspectorate receipt waybill giving documents from..to of the block to the inspector's inspectorate.</summary>
+        public InspectorateReceiptInvoiceWaybill Waybill(SpecialDocumentBlock block, int from, int to, Inspector inspector, DateTime date, string number)
+        {
+            var waybill = new InspectorateReceiptInvoiceWaybill { Number = number, OperationDate = date, Inspector = inspector, IssueInspector = RegionInspector };
+            waybill.InspectorateSpecialDocumentBlock.Add(new InspectorateSpecialDocumentBlock { StartNumber = from, EndNumber = to, SpecialDocumentBlock = block });
+            return Save(waybill);
+        }
     }
 }
