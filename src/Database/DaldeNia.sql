@@ -213,17 +213,32 @@ ALTER TABLE regionoptionset ALTER COLUMN id RESTART WITH 100;
 
 -- issue 5: register of documents, storage remains, state history, documents in a wrong state, forms by car
 -- The state of each document on a date: its last state up to that date, by ChangeDate, then the type's Level
--- (SpecialDocument.CurrentState), then Id; with the inspectorate of the inspector who set it (the holder).
+-- (SpecialDocument.CurrentState), then Id; with the inspector who set it and his inspectorate (the holder).
 CREATE FUNCTION fnSpecialDocumentLastState(p_date timestamp)
 RETURNS TABLE (SpecialDocument_Id bigint, Id bigint, ChangeDate timestamp, StateType_Id bigint, State text,
-               Inspector_Id bigint, Inspectorate_Id bigint)
+               Inspector text, Inspectorate_Id bigint)
 LANGUAGE sql STABLE AS $$
-    SELECT DISTINCT ON (s.specialdocument_id) s.specialdocument_id, s.id, s.changedate, t.id, t.name, s.inspector_id, i.inspectorate_id
+    SELECT DISTINCT ON (s.specialdocument_id) s.specialdocument_id, s.id, s.changedate, t.id, t.name,
+           concat_ws(' ', i.surname, i.firstname, i.middlename), i.inspectorate_id
     FROM specialdocumentstateset s
     JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
     LEFT JOIN inspectorset i ON i.id = s.inspector_id
     WHERE s.changedate <= p_date
     ORDER BY s.specialdocument_id, s.changedate DESC, t.level DESC, s.id DESC
+$$;
+
+-- The last inspectorate receipt waybill that gave each document out up to a date, with its recipient's inspectorate.
+CREATE FUNCTION fnSpecialDocumentWaybill(p_date timestamp)
+RETURNS TABLE (SpecialDocument_Id bigint, Number text, Inspectorate_Id bigint)
+LANGUAGE sql STABLE AS $$
+    SELECT DISTINCT ON (d.id) d.id, w.number, i.inspectorate_id
+    FROM specialdocumentset d
+    JOIN inspectoratespecialdocumentblockset ib ON ib.specialdocumentblock_id = d.specialdocumentblock_id
+        AND d.number BETWEEN ib.startnumber AND ib.endnumber
+    JOIN inspectoratereceiptinvoicewaybillset w ON w.id = ib.inspectoratereceiptinvoicewaybill_id
+    LEFT JOIN inspectorset i ON i.id = w.inspector_id
+    WHERE w.operationdate <= p_date
+    ORDER BY d.id, w.operationdate DESC, w.id DESC
 $$;
 
 -- Register of documents (SpecialDocumentView): each document whose state at the end of the period was set within
@@ -236,18 +251,14 @@ CREATE TYPE tSpecialDocument AS (Id bigint, Name text, Serie text, Number intege
 
 CREATE FUNCTION fnSpecialDocumentForRegion(p_start timestamp, p_end timestamp) RETURNS SETOF tSpecialDocument
 LANGUAGE sql STABLE AS $$
-    SELECT d.id, st.name, b.serie, d.number, d.number::text, s.state, s.changedate, r.number,
-           (SELECT w.number FROM inspectoratespecialdocumentblockset ib
-            JOIN inspectoratereceiptinvoicewaybillset w ON w.id = ib.inspectoratereceiptinvoicewaybill_id
-            WHERE ib.specialdocumentblock_id = b.id AND d.number BETWEEN ib.startnumber AND ib.endnumber AND w.operationdate <= p_end
-            ORDER BY w.operationdate DESC, w.id DESC LIMIT 1),
-           s.inspectorate_id, ins.name, concat_ws(' ', i.surname, i.firstname, i.middlename), st.id, b.id
+    SELECT d.id, st.name, b.serie, d.number, d.number::text, s.state, s.changedate, r.number, w.number,
+           s.inspectorate_id, ins.name, s.inspector, st.id, b.id
     FROM specialdocumentset d
     JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
     LEFT JOIN regionreceiptinvoicewaybillset r ON r.id = b.receiptinvoicewaybill_id
+    LEFT JOIN fnSpecialDocumentWaybill(p_end) w ON w.specialdocument_id = d.id
     JOIN fnSpecialDocumentLastState(p_end) s ON s.specialdocument_id = d.id
-    LEFT JOIN inspectorset i ON i.id = s.inspector_id
     LEFT JOIN inspectorateset ins ON ins.id = s.inspectorate_id
     WHERE s.changedate >= p_start
 $$;
@@ -330,25 +341,18 @@ $$;
 -- another inspectorate than its storage (a form given out to an inspectorate but still on the central store, or one
 -- handled where it was never given). Inspectorate_Id: the storage; Inspectorate, Inspector: who set the state.
 CREATE VIEW vwSpecialDocumentStateNotCorrectState AS
-    SELECT d.id, w.inspectorate_id, si.code AS InspectorateCode, ins.name AS Inspectorate,
-           concat_ws(' ', i.surname, i.firstname, i.middlename) AS Inspector, st.name AS Subtype, b.serie, d.number,
-           s.state, s.changedate
+    SELECT d.id, si.id AS Inspectorate_Id, si.code AS InspectorateCode, ins.name AS Inspectorate, s.inspector,
+           st.name AS Subtype, b.serie, d.number, s.state, s.changedate
     FROM specialdocumentset d
     JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
     JOIN fnSpecialDocumentLastState('infinity') s ON s.specialdocument_id = d.id
-    CROSS JOIN LATERAL (SELECT coalesce(
-        (SELECT wi.inspectorate_id FROM inspectoratespecialdocumentblockset ib
-         JOIN inspectoratereceiptinvoicewaybillset iw ON iw.id = ib.inspectoratereceiptinvoicewaybill_id
-         JOIN inspectorset wi ON wi.id = iw.inspector_id
-         WHERE ib.specialdocumentblock_id = b.id AND d.number BETWEEN ib.startnumber AND ib.endnumber
-         ORDER BY iw.operationdate DESC, iw.id DESC LIMIT 1),
-        (SELECT ri.inspectorate_id FROM regionreceiptinvoicewaybillset r JOIN inspectorset ri ON ri.id = r.inspector_id
-         WHERE r.id = b.receiptinvoicewaybill_id)) AS inspectorate_id) w
-    JOIN inspectorateset si ON si.id = w.inspectorate_id
-    LEFT JOIN inspectorset i ON i.id = s.inspector_id
+    LEFT JOIN fnSpecialDocumentWaybill('infinity') w ON w.specialdocument_id = d.id
+    LEFT JOIN regionreceiptinvoicewaybillset r ON r.id = b.receiptinvoicewaybill_id
+    LEFT JOIN inspectorset ri ON ri.id = r.inspector_id
+    JOIN inspectorateset si ON si.id = coalesce(w.inspectorate_id, ri.inspectorate_id)
     LEFT JOIN inspectorateset ins ON ins.id = s.inspectorate_id
-    WHERE s.inspectorate_id IS DISTINCT FROM w.inspectorate_id;
+    WHERE s.inspectorate_id IS DISTINCT FROM si.id;
 
 CREATE VIEW vwSpecialDocumentStateNotCorrectStateForCentralStore AS
     SELECT * FROM vwSpecialDocumentStateNotCorrectState WHERE InspectorateCode = 0;
