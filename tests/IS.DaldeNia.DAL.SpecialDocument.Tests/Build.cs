@@ -68,15 +68,14 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         /// <summary>Issues documents start..end of the block to the inspector's inspectorate: a waybill, its block row, state 2 on each document.</summary>
         public InspectorateSpecialDocumentBlock IssueToInspectorate(SpecialDocumentBlock block, int start, int end, Inspector inspector, DateTime? date = null)
         {
-            var waybill = new InspectorateReceiptInvoiceWaybill { Number = start.ToString(), OperationDate = date ?? Day.AddDays(1), Inspector = inspector, IssueInspector = RegionInspector };
-            var part = new InspectorateSpecialDocumentBlock { StartNumber = start, EndNumber = end, SpecialDocumentBlock = block, InspectorateReceiptInvoiceWaybill = waybill };
-            waybill.InspectorateSpecialDocumentBlock.Add(part);
+            var waybill = Waybill(block, start, end, inspector, date ?? Day.AddDays(1), start.ToString());
             foreach (var document in block.SpecialDocument.Where(x => x.Number >= start && x.Number <= end))
             {
                 document.SpecialDocumentState.Add(new SpecialDocumentState(waybill.OperationDate, (long)SpecialDocumentStateTypeEnum.OnInspectorateStorage, document, null, inspector));
             }
 
-            return Save(part);
+            _uow.SaveChanges();
+            return waybill.InspectorateSpecialDocumentBlock.Single();
         }
 
         /// <summary>A write-off act (type 1 unless given).</summary>
@@ -95,6 +94,14 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
                     document.SpecialDocumentState.Add(new SpecialDocumentState(act.OperationDate, type, document, null, act.Inspector));
             _uow.SaveChanges();
             return item;
+        }
+
+        /// <summary>An inspectorate receipt waybill giving documents from..to of the block to the inspector's inspectorate.</summary>
+        public InspectorateReceiptInvoiceWaybill Waybill(SpecialDocumentBlock block, int from, int to, Inspector inspector, DateTime date, string number)
+        {
+            var waybill = new InspectorateReceiptInvoiceWaybill { Number = number, OperationDate = date, Inspector = inspector, IssueInspector = RegionInspector };
+            waybill.InspectorateSpecialDocumentBlock.Add(new InspectorateSpecialDocumentBlock { StartNumber = from, EndNumber = to, SpecialDocumentBlock = block });
+            return Save(waybill);
         }
     }
 }
