@@ -390,3 +390,112 @@ RETURNS TABLE (Id bigint, Name text, Serie text, Number integer, State text, Sta
 LANGUAGE sql AS $$
     SELECT * FROM fnReportSpecialDocumentMoving(p_inspectorate_id, p_start, p_end, p_subtype_id) WHERE StateTypeId IN (3, 4, 7)
 $$;
+
+-- issue 10: reports on the region's forms (SpecialDocumentReportDAO, second half)
+-- The region's documents are those of the blocks received on region receipt waybills; its central office is the
+-- inspectorate of code 0. Each function reads a document's states within [from, to] (callers pass TaltatorBeginDate as
+-- "from" for the state on a day). StateType is the kind of a state, as in issue 9's functions: 3 transferred, 4 given
+-- out, declared unfit or given into production (types 4, 5, 7), 5 written off (6); otherwise the state type id.
+
+-- Journal of the region's receipts: one row per block of a region receipt waybill dated within the period.
+CREATE FUNCTION fnReportSpecialDocumentReceiptRegion(p_start timestamp, p_end timestamp)
+RETURNS TABLE (OperationDate timestamp, WayBill_Id bigint, WayBillNumber text, Inspectorate_Id bigint, InspectorateName text,
+               InspectorateCode integer, InspectorName text, Subtype_Id bigint, SubType text, Serie text, StartNumber integer,
+               EndNumber integer, Count integer, Price numeric, Sum numeric)
+LANGUAGE sql AS $$
+    SELECT w.operationdate, w.id, w.number, i.id, i.name, i.code, concat_ws(' ', r.surname, r.firstname, r.middlename),
+           b.subtype_id, st.name, b.serie, b.startnumber, b.endnumber, c.n, b.price, c.n * b.price
+    FROM regionreceiptinvoicewaybillset w
+    JOIN specialdocumentblockset b ON b.receiptinvoicewaybill_id = w.id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN LATERAL (SELECT count(*)::integer AS n FROM specialdocumentset d WHERE d.specialdocumentblock_id = b.id) c ON true
+    LEFT JOIN inspectorset r ON r.id = w.inspector_id
+    LEFT JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE w.operationdate BETWEEN p_start AND p_end
+$$;
+
+-- One row per document of the region, by its last state within [from, to] (documents without one are left out).
+CREATE FUNCTION fnReportSpecialDocumentBlockByRegion(p_from timestamp, p_to timestamp)
+RETURNS TABLE (Id bigint, Subtype_Id bigint, Name text, Serie text, Number integer, StartNumberBlock integer,
+               EndNumberBlock integer, BlockId bigint, Price numeric, StateId bigint, ChangeDate timestamp)
+LANGUAGE sql AS $$
+    SELECT d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id, s.changedate
+    FROM specialdocumentset d
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
+                  JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
+                  WHERE x.specialdocument_id = d.id AND x.changedate BETWEEN p_from AND p_to
+                  ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
+    WHERE b.receiptinvoicewaybill_id IS NOT NULL
+$$;
+
+-- One row per document of the region, with its region receipt waybill and the waybill's inspector:
+-- flag 0: the documents on the region's storage (last state within [from, to] is 1);
+-- flag 1: the documents received on waybills dated within [from, to].
+CREATE FUNCTION fnReportSpecialDocumentBlockByRegion2(p_from timestamp, p_to timestamp, p_flag integer)
+RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
+               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, ChangeDate timestamp,
+               InspectorName text, WayBill_Id bigint, WayBillNumber text, WayBillOperationDate timestamp)
+LANGUAGE sql AS $$
+    SELECT d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id, s.changedate, concat_ws(' ', u.surname, u.firstname, u.middlename),
+           w.id, w.number, w.operationdate
+    FROM specialdocumentset d
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN regionreceiptinvoicewaybillset w ON w.id = b.receiptinvoicewaybill_id
+    LEFT JOIN inspectorset u ON u.id = w.inspector_id
+    LEFT JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
+                       JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
+                       WHERE x.specialdocument_id = d.id AND x.changedate BETWEEN p_from AND p_to
+                       ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
+    WHERE CASE p_flag WHEN 0 THEN s.specialdocumentstatetype_id = 1 ELSE w.operationdate BETWEEN p_from AND p_to END
+$$;
+
+-- The documents that left the region's storage within [from, to]: one row per document, by its last state set within
+-- the period that is an issue to an inspectorate (2) or a state 3, 4, 5, 6 or 7 set by the region's central office.
+CREATE FUNCTION fnReportSpecialDocumentBlockByRegionForGave(p_from timestamp, p_to timestamp)
+RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
+               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
+               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
+LANGUAGE sql AS $$
+    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id,
+           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    JOIN specialdocumentset d ON d.id = s.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN inspectorset r ON r.id = s.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE b.receiptinvoicewaybill_id IS NOT NULL AND s.changedate BETWEEN p_from AND p_to
+      AND (s.specialdocumentstatetype_id = 2 OR s.specialdocumentstatetype_id IN (3, 4, 5, 6, 7) AND i.code = 0)
+    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+$$;
+
+-- For form 63: only what the region's central office itself transferred, gave out, declared unfit, wrote off or gave
+-- into production (states 3, 4, 5, 6, 7) within the period, without the issues to inspectorates.
+CREATE FUNCTION fnReportSpecialDocumentBlockByRegionForGave63(p_from timestamp, p_to timestamp)
+RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
+               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
+               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
+LANGUAGE sql AS $$
+    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+           s.specialdocumentstatetype_id,
+           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    JOIN specialdocumentset d ON d.id = s.specialdocument_id
+    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
+    JOIN subtypeset st ON st.id = b.subtype_id
+    JOIN inspectorset r ON r.id = s.inspector_id
+    JOIN inspectorateset i ON i.id = r.inspectorate_id
+    WHERE b.receiptinvoicewaybill_id IS NOT NULL AND s.changedate BETWEEN p_from AND p_to
+      AND s.specialdocumentstatetype_id IN (3, 4, 5, 6, 7) AND i.code = 0
+    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+$$;
