@@ -328,17 +328,20 @@ LANGUAGE sql AS $$
     ORDER BY d.id, w.operationdate DESC)
 $$;
 
--- The documents that left the inspectorate within [from, to]: one row per document, by its last state of type
--- 3, 4, 6 or 7 (transferred, given out, written off, given into production) set within the period.
-CREATE FUNCTION fnReportSpecialDocumentBlockByInspectorateForGave(p_inspectorate_id bigint, p_from timestamp, p_to timestamp)
-RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
-               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
-               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
+-- The states set within [from, to], one row each, with the document, its block, the inspector and the inspectorate;
+-- the functions of the documents that left a storage take each document's last state among those they select.
+CREATE TYPE tReportState AS (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
+    EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer, ChangeDate timestamp,
+    Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer, Level integer, State_Id bigint,
+    RegionWaybill_Id bigint);
+
+CREATE FUNCTION fnReportStatesOfPeriod(p_from timestamp, p_to timestamp) RETURNS SETOF tReportState
 LANGUAGE sql AS $$
-    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
+    SELECT d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
            s.specialdocumentstatetype_id,
            (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
-           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
+           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code, t.level, s.id,
+           b.receiptinvoicewaybill_id
     FROM specialdocumentstateset s
     JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
     JOIN specialdocumentset d ON d.id = s.specialdocument_id
@@ -346,31 +349,24 @@ LANGUAGE sql AS $$
     JOIN subtypeset st ON st.id = b.subtype_id
     JOIN inspectorset r ON r.id = s.inspector_id
     JOIN inspectorateset i ON i.id = r.inspectorate_id
-    WHERE s.specialdocumentstatetype_id IN (3, 4, 6, 7) AND s.changedate BETWEEN p_from AND p_to
-      AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
-    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+    WHERE s.changedate BETWEEN p_from AND p_to
+$$;
+
+-- The documents that left the inspectorate within [from, to]: one row per document, by its last state of type
+-- 3, 4, 6 or 7 (transferred, given out, written off, given into production) set within the period.
+CREATE FUNCTION fnReportSpecialDocumentBlockByInspectorateForGave(p_inspectorate_id bigint, p_from timestamp, p_to timestamp)
+RETURNS SETOF tReportState LANGUAGE sql AS $$
+    SELECT DISTINCT ON (Id) * FROM fnReportStatesOfPeriod(p_from, p_to)
+    WHERE StateTypeId IN (3, 4, 6, 7) AND (p_inspectorate_id IS NULL OR Inspectorate_Id = p_inspectorate_id)
+    ORDER BY Id, ChangeDate DESC, Level DESC, State_Id DESC
 $$;
 
 -- The same for form 63: the documents declared unfit (5) within the period are taken too.
 CREATE FUNCTION fnReportSpecialDocumentBlockByInspectorateForGave63(p_inspectorate_id bigint, p_from timestamp, p_to timestamp)
-RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
-               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
-               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
-LANGUAGE sql AS $$
-    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
-           s.specialdocumentstatetype_id,
-           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
-           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
-    FROM specialdocumentstateset s
-    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
-    JOIN specialdocumentset d ON d.id = s.specialdocument_id
-    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
-    JOIN subtypeset st ON st.id = b.subtype_id
-    JOIN inspectorset r ON r.id = s.inspector_id
-    JOIN inspectorateset i ON i.id = r.inspectorate_id
-    WHERE s.specialdocumentstatetype_id IN (3, 4, 5, 6, 7) AND s.changedate BETWEEN p_from AND p_to
-      AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
-    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+RETURNS SETOF tReportState LANGUAGE sql AS $$
+    SELECT DISTINCT ON (Id) * FROM fnReportStatesOfPeriod(p_from, p_to)
+    WHERE StateTypeId IN (3, 4, 5, 6, 7) AND (p_inspectorate_id IS NULL OR Inspectorate_Id = p_inspectorate_id)
+    ORDER BY Id, ChangeDate DESC, Level DESC, State_Id DESC
 $$;
 
 -- Moving of documents: one row per state set within the period by the inspectorate's inspectors (of the subtype, if given).
@@ -622,45 +618,17 @@ $$;
 -- The documents that left the region's storage within [from, to]: one row per document, by its last state set within
 -- the period that is an issue to an inspectorate (2) or a state 3, 4, 5, 6 or 7 set by the region's central office.
 CREATE FUNCTION fnReportSpecialDocumentBlockByRegionForGave(p_from timestamp, p_to timestamp)
-RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
-               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
-               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
-LANGUAGE sql AS $$
-    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
-           s.specialdocumentstatetype_id,
-           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
-           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
-    FROM specialdocumentstateset s
-    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
-    JOIN specialdocumentset d ON d.id = s.specialdocument_id
-    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
-    JOIN subtypeset st ON st.id = b.subtype_id
-    JOIN inspectorset r ON r.id = s.inspector_id
-    JOIN inspectorateset i ON i.id = r.inspectorate_id
-    WHERE b.receiptinvoicewaybill_id IS NOT NULL AND s.changedate BETWEEN p_from AND p_to
-      AND (s.specialdocumentstatetype_id = 2 OR s.specialdocumentstatetype_id IN (3, 4, 5, 6, 7) AND i.code = 0)
-    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+RETURNS SETOF tReportState LANGUAGE sql AS $$
+    SELECT DISTINCT ON (Id) * FROM fnReportStatesOfPeriod(p_from, p_to)
+    WHERE RegionWaybill_Id IS NOT NULL AND (StateTypeId = 2 OR StateTypeId IN (3, 4, 5, 6, 7) AND InspectorateCode = 0)
+    ORDER BY Id, ChangeDate DESC, Level DESC, State_Id DESC
 $$;
 
 -- For form 63: only what the region's central office itself transferred, gave out, declared unfit, wrote off or gave
 -- into production (states 3, 4, 5, 6, 7) within the period, without the issues to inspectorates.
 CREATE FUNCTION fnReportSpecialDocumentBlockByRegionForGave63(p_from timestamp, p_to timestamp)
-RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number integer, StartNumberBlock integer,
-               EndNumberBlock integer, BlockId bigint, Price numeric, StateTypeId bigint, StateType integer,
-               ChangeDate timestamp, Inspector_Id bigint, InspectorName text, Inspectorate_Id bigint, InspectorateCode integer)
-LANGUAGE sql AS $$
-    SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
-           s.specialdocumentstatetype_id,
-           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
-           s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code
-    FROM specialdocumentstateset s
-    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
-    JOIN specialdocumentset d ON d.id = s.specialdocument_id
-    JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
-    JOIN subtypeset st ON st.id = b.subtype_id
-    JOIN inspectorset r ON r.id = s.inspector_id
-    JOIN inspectorateset i ON i.id = r.inspectorate_id
-    WHERE b.receiptinvoicewaybill_id IS NOT NULL AND s.changedate BETWEEN p_from AND p_to
-      AND s.specialdocumentstatetype_id IN (3, 4, 5, 6, 7) AND i.code = 0
-    ORDER BY d.id, s.changedate DESC, t.level DESC, s.id DESC
+RETURNS SETOF tReportState LANGUAGE sql AS $$
+    SELECT DISTINCT ON (Id) * FROM fnReportStatesOfPeriod(p_from, p_to)
+    WHERE RegionWaybill_Id IS NOT NULL AND StateTypeId IN (3, 4, 5, 6, 7) AND InspectorateCode = 0
+    ORDER BY Id, ChangeDate DESC, Level DESC, State_Id DESC
 $$;
