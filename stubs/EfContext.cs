@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Dapper;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Storage;
 
 namespace IS.DaldeNia.Stubs
 {
@@ -48,9 +47,7 @@ namespace IS.DaldeNia.Stubs
 
             sql = Regex.Replace(sql, @"\{(\d+)\}", "@p$1");
             sql = Regex.Replace(sql, @"\[(\w+)\]", "$1");
-            return Database.GetDbConnection()
-                .Query<T>(sql, parameters, Database.CurrentTransaction?.GetDbTransaction())
-                .ToList();
+            return Database.GetDbConnection().Query<T>(sql, parameters).ToList();
         }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)

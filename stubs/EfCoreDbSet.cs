@@ -22,10 +22,6 @@ namespace IS.DaldeNia.Stubs
 
         public ObservableCollection<T> Local => _set.Local.ToObservableCollection();
 
-        public new IQueryable<T> Include(string path) => base.Include(path);
-
-        public new IQueryable<T> AsNoTracking() => base.AsNoTracking();
-
         public T Find(params object[] keyValues) => _set.Find(keyValues);
 
         public T Add(T entity)
