@@ -211,6 +211,21 @@ ALTER TABLE writeofftypeset ALTER COLUMN id RESTART WITH 100;
 ALTER TABLE regionoptionset ALTER COLUMN id RESTART WITH 100;
 -- end of reference rows
 
+-- The state of each document within [from, to]: its last state set in that time, by ChangeDate, then the type's Level
+-- (SpecialDocument.CurrentState), then Id; with the inspector who set it and his inspectorate (the holder).
+CREATE FUNCTION fnSpecialDocumentLastState(p_from timestamp, p_to timestamp)
+RETURNS TABLE (SpecialDocument_Id bigint, Id bigint, ChangeDate timestamp, StateType_Id bigint, State text,
+               Inspector_Id bigint, Inspector text, Inspectorate_Id bigint)
+LANGUAGE sql STABLE AS $$
+    SELECT DISTINCT ON (s.specialdocument_id) s.specialdocument_id, s.id, s.changedate, t.id, t.name,
+           s.inspector_id, concat_ws(' ', i.surname, i.firstname, i.middlename), i.inspectorate_id
+    FROM specialdocumentstateset s
+    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
+    LEFT JOIN inspectorset i ON i.id = s.inspector_id
+    WHERE s.changedate BETWEEN p_from AND p_to
+    ORDER BY s.specialdocument_id, s.changedate DESC, t.level DESC, s.id DESC
+$$;
+
 -- issue 6: write-off acts
 -- The register of write-off acts (WriteOffActViewDAO): an act with the inspectorate of its inspector.
 CREATE VIEW vwWriteOffAct AS
@@ -291,25 +306,22 @@ RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number in
                WayBill_Id bigint, WayBillNumber text, WayBillOperationDate timestamp)
 LANGUAGE sql AS $$
     SELECT d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
-           s.specialdocumentstatetype_id,
-           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.statetype_id,
+           (CASE s.statetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.statetype_id END)::integer,
            s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code,
            NULL::bigint, NULL::text, NULL::timestamp
     FROM specialdocumentset d
     JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
-    JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
-                  JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
-                  WHERE x.specialdocument_id = d.id AND x.changedate BETWEEN p_from AND p_to
-                  ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
+    JOIN fnSpecialDocumentLastState(p_from, p_to) s ON s.specialdocument_id = d.id
     JOIN inspectorset r ON r.id = s.inspector_id
     JOIN inspectorateset i ON i.id = r.inspectorate_id
-    WHERE p_flag = 0 AND s.specialdocumentstatetype_id IN (2, 5)
+    WHERE p_flag = 0 AND s.statetype_id IN (2, 5)
       AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
     UNION ALL
     (SELECT DISTINCT ON (d.id) d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
-           s.specialdocumentstatetype_id,
-           (CASE s.specialdocumentstatetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.specialdocumentstatetype_id END)::integer,
+           s.statetype_id,
+           (CASE s.statetype_id WHEN 5 THEN 4 WHEN 7 THEN 4 WHEN 6 THEN 5 ELSE s.statetype_id END)::integer,
            s.changedate, r.id, concat_ws(' ', r.surname, r.firstname, r.middlename), i.id, i.code,
            w.id, w.number, w.operationdate
     FROM inspectoratereceiptinvoicewaybillset w
@@ -319,10 +331,7 @@ LANGUAGE sql AS $$
     JOIN specialdocumentblockset b ON b.id = ib.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
     JOIN specialdocumentset d ON d.specialdocumentblock_id = b.id AND d.number BETWEEN ib.startnumber AND ib.endnumber
-    LEFT JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
-                       JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
-                       WHERE x.specialdocument_id = d.id AND x.changedate <= p_to
-                       ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
+    LEFT JOIN fnSpecialDocumentLastState('-infinity', p_to) s ON s.specialdocument_id = d.id
     WHERE p_flag = 1 AND w.operationdate BETWEEN p_from AND p_to
       AND (p_inspectorate_id IS NULL OR i.id = p_inspectorate_id)
     ORDER BY d.id, w.operationdate DESC)
@@ -394,21 +403,6 @@ LANGUAGE sql AS $$
 $$;
 
 -- issue 5: register of documents, storage remains, state history, documents in a wrong state, forms by car
--- The state of each document on a date: its last state up to that date, by ChangeDate, then the type's Level
--- (SpecialDocument.CurrentState), then Id; with the inspector who set it and his inspectorate (the holder).
-CREATE FUNCTION fnSpecialDocumentLastState(p_date timestamp)
-RETURNS TABLE (SpecialDocument_Id bigint, Id bigint, ChangeDate timestamp, StateType_Id bigint, State text,
-               Inspector text, Inspectorate_Id bigint)
-LANGUAGE sql STABLE AS $$
-    SELECT DISTINCT ON (s.specialdocument_id) s.specialdocument_id, s.id, s.changedate, t.id, t.name,
-           concat_ws(' ', i.surname, i.firstname, i.middlename), i.inspectorate_id
-    FROM specialdocumentstateset s
-    JOIN specialdocumentstatetypeset t ON t.id = s.specialdocumentstatetype_id
-    LEFT JOIN inspectorset i ON i.id = s.inspector_id
-    WHERE s.changedate <= p_date
-    ORDER BY s.specialdocument_id, s.changedate DESC, t.level DESC, s.id DESC
-$$;
-
 -- The last inspectorate receipt waybill that gave each document out up to a date, with its recipient's inspectorate.
 CREATE FUNCTION fnSpecialDocumentWaybill(p_date timestamp)
 RETURNS TABLE (SpecialDocument_Id bigint, Number text, Inspectorate_Id bigint)
@@ -440,7 +434,7 @@ LANGUAGE sql STABLE AS $$
     JOIN subtypeset st ON st.id = b.subtype_id
     LEFT JOIN regionreceiptinvoicewaybillset r ON r.id = b.receiptinvoicewaybill_id
     LEFT JOIN fnSpecialDocumentWaybill(p_end) w ON w.specialdocument_id = d.id
-    JOIN fnSpecialDocumentLastState(p_end) s ON s.specialdocument_id = d.id
+    JOIN fnSpecialDocumentLastState('-infinity', p_end) s ON s.specialdocument_id = d.id
     LEFT JOIN inspectorateset ins ON ins.id = s.inspectorate_id
     WHERE s.changedate >= p_start
 $$;
@@ -478,9 +472,9 @@ LANGUAGE sql STABLE AS $$
     JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
     JOIN inspectorateset ins ON ins.id = p_inspectorate_id
-    LEFT JOIN fnSpecialDocumentLastState(p_start - interval '1 microsecond') s0
+    LEFT JOIN fnSpecialDocumentLastState('-infinity', p_start - interval '1 microsecond') s0
         ON s0.specialdocument_id = d.id AND s0.inspectorate_id = ins.id AND s0.statetype_id IN (1, 2, 8, 9)
-    LEFT JOIN fnSpecialDocumentLastState(p_end) s1
+    LEFT JOIN fnSpecialDocumentLastState('-infinity', p_end) s1
         ON s1.specialdocument_id = d.id AND s1.inspectorate_id = ins.id AND s1.statetype_id IN (1, 2, 8, 9)
     WHERE s0.id IS NOT NULL OR EXISTS (SELECT 1 FROM specialdocumentstateset s JOIN inspectorset i ON i.id = s.inspector_id
         WHERE s.specialdocument_id = d.id AND s.specialdocumentstatetype_id IN (1, 2, 8, 9) AND i.inspectorate_id = ins.id
@@ -528,7 +522,7 @@ CREATE VIEW vwSpecialDocumentStateNotCorrectState AS
     FROM specialdocumentset d
     JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
-    JOIN fnSpecialDocumentLastState('infinity') s ON s.specialdocument_id = d.id
+    JOIN fnSpecialDocumentLastState('-infinity', 'infinity') s ON s.specialdocument_id = d.id
     LEFT JOIN fnSpecialDocumentWaybill('infinity') w ON w.specialdocument_id = d.id
     LEFT JOIN regionreceiptinvoicewaybillset r ON r.id = b.receiptinvoicewaybill_id
     LEFT JOIN inspectorset ri ON ri.id = r.inspector_id
@@ -581,14 +575,11 @@ RETURNS TABLE (Id bigint, Subtype_Id bigint, Name text, Serie text, Number integ
                EndNumberBlock integer, BlockId bigint, Price numeric, StateId bigint, ChangeDate timestamp)
 LANGUAGE sql AS $$
     SELECT d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
-           s.specialdocumentstatetype_id, s.changedate
+           s.statetype_id, s.changedate
     FROM specialdocumentset d
     JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
-    JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
-                  JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
-                  WHERE x.specialdocument_id = d.id AND x.changedate BETWEEN p_from AND p_to
-                  ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
+    JOIN fnSpecialDocumentLastState(p_from, p_to) s ON s.specialdocument_id = d.id
     WHERE b.receiptinvoicewaybill_id IS NOT NULL
 $$;
 
@@ -601,18 +592,15 @@ RETURNS TABLE (Id bigint, Subtype_Id bigint, SubType text, Serie text, Number in
                InspectorName text, WayBill_Id bigint, WayBillNumber text, WayBillOperationDate timestamp)
 LANGUAGE sql AS $$
     SELECT d.id, b.subtype_id, st.name, b.serie, d.number, b.startnumber, b.endnumber, b.id, b.price,
-           s.specialdocumentstatetype_id, s.changedate, concat_ws(' ', u.surname, u.firstname, u.middlename),
+           s.statetype_id, s.changedate, concat_ws(' ', u.surname, u.firstname, u.middlename),
            w.id, w.number, w.operationdate
     FROM specialdocumentset d
     JOIN specialdocumentblockset b ON b.id = d.specialdocumentblock_id
     JOIN subtypeset st ON st.id = b.subtype_id
     JOIN regionreceiptinvoicewaybillset w ON w.id = b.receiptinvoicewaybill_id
     LEFT JOIN inspectorset u ON u.id = w.inspector_id
-    LEFT JOIN LATERAL (SELECT x.* FROM specialdocumentstateset x
-                       JOIN specialdocumentstatetypeset t ON t.id = x.specialdocumentstatetype_id
-                       WHERE x.specialdocument_id = d.id AND x.changedate BETWEEN p_from AND p_to
-                       ORDER BY x.changedate DESC, t.level DESC, x.id DESC LIMIT 1) s ON true
-    WHERE CASE p_flag WHEN 0 THEN s.specialdocumentstatetype_id = 1 ELSE w.operationdate BETWEEN p_from AND p_to END
+    LEFT JOIN fnSpecialDocumentLastState(p_from, p_to) s ON s.specialdocument_id = d.id
+    WHERE CASE p_flag WHEN 0 THEN s.statetype_id = 1 ELSE w.operationdate BETWEEN p_from AND p_to END
 $$;
 
 -- The documents that left the region's storage within [from, to]: one row per document, by its last state set within
