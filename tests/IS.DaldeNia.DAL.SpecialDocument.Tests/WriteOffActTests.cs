@@ -108,9 +108,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         [Fact]
         public void IsThisBlock()
         {
-            var block = new SpecialDocumentBlock { Id = 5 };
+            var block = new SpecialDocumentBlock { Id = 1 };
             block.SpecialDocument.Add(new Doc { Number = 7, SpecialDocumentBlock = block });
-            var item = new WriteOffItem { Id = 5, SpecialDocumentBlock = block };
+            var item = new WriteOffItem { Id = 2, SpecialDocumentBlock = block };
             var dao = new WriteOffItemDAO(Uow);
             Assert.False(dao.IsThisBlock(null, item, 7));
             Assert.False(dao.IsThisBlock(item, item, 7));

@@ -31,7 +31,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             if (oldBlock != null)
             {
                 if (oldBlock.Id == newBlock.Id &&
-                    (oldBlock.SpecialDocumentBlock.SpecialDocument.FirstOrDefault(x => x.Number == numberDocument && x.SpecialDocumentBlock.Id == newBlock.Id) != null))
+                    (oldBlock.SpecialDocumentBlock.SpecialDocument.FirstOrDefault(x => x.Number == numberDocument && x.SpecialDocumentBlock.Id == newBlock.SpecialDocumentBlock.Id) != null))
                 {
                     return false;
                 }
