@@ -41,9 +41,9 @@ namespace IS.DaldeNia.Core.Data.View
 
         public DateTime? WayBillOperationDate { get; set; }
 
-        public int? WriteOff { get; set; }
+        public int? WriteOff { get; set; } = 0;
 
-        public int? Spoiled { get; set; }
+        public int? Spoiled { get; set; } = 0;
 
         /// <summary>Количество бланков, сгруппированное запросом</summary>
         public int? CountFN { get; set; }

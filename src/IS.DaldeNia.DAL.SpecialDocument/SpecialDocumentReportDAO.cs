@@ -357,7 +357,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
 			var s2 = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0);
 			List<SpecialDocumentReportView> onStartDay = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
-                inspectorate_Id, DateHelper.TaltatorBeginDate, new DateTime(startDate.Year, startDate.Month, startDate.Day, 23, 59, 00)).ToList();
+                inspectorate_Id, DateHelper.TaltatorBeginDate, DateHelper.EndOfDay(startDate.AddDays(-1))).ToList();
 			List<SpecialDocumentReportView> onEndDay = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
                 inspectorate_Id, DateHelper.TaltatorBeginDate, new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0)).ToList();
 			List<SpecialDocumentReportView> gaveOnPeriod = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorateForGave ({0}, {1},{2}) ORDER BY SubType,Serie,Number",
@@ -525,7 +525,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     _unitOfWork.ExecuteQuery<SpecialDocumentReportView>(
                             "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
                             insp.Id, DateHelper.TaltatorBeginDate,
-                            new DateTime(s1.Year, s1.Month, s1.Day, 23, 59, 59))
+                            DateHelper.EndOfDay(s1.AddDays(-1)))
                         .ToList();
 
                 List<SpecialDocumentReportView> onEndDay =

@@ -9,7 +9,7 @@ using Xunit;
 namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 {
     /// <summary>Period 10..20. X holds AA 1..12 since the 2nd (11..12 cost 20), gave AA1 on the 3rd; in the period it
-    /// receives BB 1..5 (BB 6..10 go to Y), gives AA2, AA3, transfers AA4, declares AA5 unfit, spoils BB1 and writes it
+    /// receives BB 1..5 (BB 6..10 go to Y on the 10th), gives AA2, AA3, transfers AA4, declares AA6 unfit, spoils BB1 and writes it
     /// off; it gives AA7 after the period. Y gives BB6, transfers BB7, writes off BB8.</summary>
     public class ReportInspectorateTests : DbTest
     {
@@ -29,10 +29,10 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             Build.IssueToInspectorate(a, 1, 10, ix, D(2));
             Build.IssueToInspectorate(Build.Block(S, "AA", 11, 13, D(1), 20), 11, 12, ix, D(2));
             Build.IssueToInspectorate(b, 1, 5, ix, D(12));
-            Build.IssueToInspectorate(b, 6, 10, iy, D(12));
+            Build.IssueToInspectorate(b, 6, 10, iy, D(10));
             void St(SpecialDocumentBlock k, int n, long type, int day, Inspector who) =>
                 Build.State(k.SpecialDocument.Single(x => x.Number == n), type, D(day), who);
-            St(a, 1, 4, 3, ix); St(a, 2, 4, 13, ix); St(a, 3, 4, 13, ix); St(a, 4, 3, 13, ix); St(a, 5, 5, 13, ix); St(a, 7, 4, 25, ix);
+            St(a, 1, 4, 3, ix); St(a, 2, 4, 13, ix); St(a, 3, 4, 13, ix); St(a, 4, 3, 13, ix); St(a, 6, 5, 13, ix); St(a, 7, 4, 25, ix);
             St(b, 1, 5, 13, ix); St(b, 1, 6, 14, ix); St(b, 6, 4, 13, iy); St(b, 7, 3, 13, iy); St(b, 8, 6, 14, iy);
             foreach (var (n, who) in new[] { (1, ix), (8, iy) })
             {
@@ -101,6 +101,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 
             r = Dao.ReportSpecialDocumentBlockByInspectorate(null, From, To).Single();
             Assert.Equal("AA5-12,BB2-5,BB9-10", R(r.RemainsOnEndDay));
+            Assert.Equal(1, r.ReceptSpecialDocumentBlock.Single(x => x.Number == 6).WriteOff);
         }
 
         [Fact]
@@ -121,12 +122,12 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         [Fact]
         public void MovingBlockCountsPerBlock()
         {
-            // CC 1..2, 5..6 held, 3..4, 7..8 received, 6..7 given: runs on hand (1..5) and given (6..7) span blocks.
+            // CC 1..2, 5..6 held, 3..4, 7..8 received on the first day, 6..7 given: runs on hand (1..5) and given (6..7) span blocks.
             var c = Build.Block(S, "CC", 1, 9, D(1));
             var i = Build.Inspector(X);
             foreach (var n in new[] { 1, 3, 5, 7 })
             {
-                Build.IssueToInspectorate(c, n, n + 1, i, D(n % 4 == 1 ? 2 : 12));
+                Build.IssueToInspectorate(c, n, n + 1, i, D(n % 4 == 1 ? 2 : 10));
             }
 
             Build.State(c.SpecialDocument.Single(x => x.Number == 6), 4, D(13), i);
