@@ -183,7 +183,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		                "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
 		                inspectorate_Id,
 		                DateHelper.TaltatorBeginDate,
-		                new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0))
+		                new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59))
 		            .ToList();
 
 		    var subtypes = _unitOfWork.DbSet<Subtype>().OrderBy(x => x.Name).ToList();
@@ -209,7 +209,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		                "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorateForGave ({0}, {1},{2}) ORDER BY SubType,Serie,Number",
 		                inspectorate_Id,
 		                new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0),
-		                new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0))
+		                new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59))
 		            .ToList();
 
 		    foreach (Subtype subtype in subtypes.Where(x => x.IsAllowedIssue))
@@ -359,9 +359,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 			List<SpecialDocumentReportView> onStartDay = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
                 inspectorate_Id, DateHelper.TaltatorBeginDate, DateHelper.EndOfDay(startDate.AddDays(-1))).ToList();
 			List<SpecialDocumentReportView> onEndDay = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
-                inspectorate_Id, DateHelper.TaltatorBeginDate, new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0)).ToList();
+                inspectorate_Id, DateHelper.TaltatorBeginDate, new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59)).ToList();
 			List<SpecialDocumentReportView> gaveOnPeriod = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorateForGave ({0}, {1},{2}) ORDER BY SubType,Serie,Number",
-                inspectorate_Id, new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0), new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0)).ToList();
+                inspectorate_Id, new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0), new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59)).ToList();
 			List<SpecialDocumentReportView> receptAndWriteOff = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},1) ORDER BY SubType,Serie,Number",
                 inspectorate_Id, new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0), new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59)).ToList();
 
@@ -532,7 +532,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     _unitOfWork.ExecuteQuery<SpecialDocumentReportView>(
                             "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
                             insp.Id, DateHelper.TaltatorBeginDate,
-                            new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0))
+                            new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59))
                         .ToList();
 
                 DateTime s2 = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
@@ -551,7 +551,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                             "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorateForGave ({0}, {1},{2}) ORDER BY SubType,Serie,Number",
                             insp.Id,
                             new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0),
-                            new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0))
+                            new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59))
                         .ToList();
 
                 AllRemiansWithAllInspectorate inspe = new AllRemiansWithAllInspectorate();

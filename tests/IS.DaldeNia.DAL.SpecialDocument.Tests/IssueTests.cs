@@ -57,8 +57,12 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             Assert.False(dao.IsLastInspectorateReceiptInvoiceWayBill(w, a.Id));
             Assert.True(dao.IsLastInspectorateReceiptInvoiceWayBill(w, b.Id));
 
-            var blocks = new InspectorateSpecialDocumentBlockDAO(Fresh());
+            var uow = Fresh();
+            var blocks = new InspectorateSpecialDocumentBlockDAO(uow);
             Assert.StartsWith("Нельзя удалить блок", Assert.Throws<NotImplementedException>(() => blocks.Delete(a.Id)).Message);
+            blocks.GetById(a.Id).InspectorateReceiptInvoiceWaybill.Number = "N";
+            uow.SaveChanges();
+            Assert.Equal("N", Fresh().DbSet<InspectorateReceiptInvoiceWaybill>().Find(w).Number);
             blocks.DeleteAndCommit(b.Id);
             Assert.Equal(new long[] { 2, 4, 2, 1, 1 }, States());
             Assert.Equal(new[] { a.Id }, Fresh().DbSet<InspectorateSpecialDocumentBlock>().Select(x => x.Id));
@@ -162,6 +166,8 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             Assert.Equal(w, dao.GetOtherIssueReceiptInvoiceWaybill(1, 5, Blk.Id, 0).Id);
             Assert.Null(dao.GetOtherReceiptInvoiceWaybill(1, 3, Blk.Id, a.Id));
             Assert.Null(dao.GetOtherIssueReceiptInvoiceWaybill(4, 5, Blk.Id, 0));
+            var wb = Build.IssueToInspectorate(Blk, 4, 5, Ia, D2).InspectorateReceiptInvoiceWaybill.Id;
+            Assert.Equal((wb, wb), (dao.GetOtherReceiptInvoiceWaybill(3, 4, Blk.Id, a.Id)?.Id, dao.GetOtherIssueReceiptInvoiceWaybill(3, 4, Blk.Id, a.Id)?.Id));
             Assert.Equal(new[] { a.Id }, dao.GetListByInspectorateReceiptInvoiceId(w).Select(x => x.Id));
             Assert.Equal(new[] { Blk.Id }, dao.GetListSpecDockBlockByInspectorateReceiptInvoiceId(w).Select(x => x.Id));
         }

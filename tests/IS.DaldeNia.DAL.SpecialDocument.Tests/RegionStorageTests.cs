@@ -58,7 +58,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 
             var dao = new SpecialDocumentBlockDAO(Fresh());
             string Other(int start, int end, long block) => dao.GetOtherIssueReceiptInvoiceWaybill("AA", start, end, s.Id, block)?.Number;
-            Assert.Equal(new[] { "W1", "W2", "W2", null, null }, new[] { Other(5, 12, b.Id), Other(15, 22, a.Id), Other(15, 35, a.Id), Other(2, 3, a.Id), Other(12, 15, a.Id) });
+            Assert.Equal(new[] { "W1", "W2", "W2", null, null, "W2" }, new[] { Other(5, 12, b.Id), Other(15, 22, a.Id), Other(15, 35, a.Id), Other(2, 3, a.Id), Other(12, 15, a.Id), Other(5, 22, a.Id) });
         }
 
         [Fact]
@@ -66,13 +66,14 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
         {
             var s = Build.Subtype("A");
             var a = Build.Block(s, "AA", 1, 5);
-            Build.Block(s, "AA", 3, 8);
+            Build.Block(s, "AA", 2, 4);
+            var b = Build.Block(s, "AA", 3, 8);
             var c = Build.Block(s, "BB", 1, 3);
             Build.IssueToInspectorate(c, 1, 2, Build.Inspector(Build.Inspectorate(1)));
 
             var dao = new SpecialDocumentBlockDAO(Fresh());
-            Assert.Equal(new[] { a.Id }, Ids(dao.GetRegionBlock(s.Id)));
-            Assert.Equal(new[] { a.Id, c.Id }, Ids(dao.GetRegionBlock(s.Id, c.Id)));
+            Assert.Equal(new[] { a.Id, b.Id }, Ids(dao.GetRegionBlock(s.Id)));
+            Assert.Equal(new[] { a.Id, b.Id, c.Id }, Ids(dao.GetRegionBlock(s.Id, c.Id)));
             Current.Inspectorate_Id = 999;
             Assert.Empty(dao.GetRegionBlock(s.Id));
         }

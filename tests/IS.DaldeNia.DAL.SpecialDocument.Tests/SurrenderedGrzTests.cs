@@ -68,7 +68,11 @@ namespace IS.DaldeNia.DAL.SpecialDocument.Tests
             Assert.True(Dao().ContainsSameSerieNumber(bb3));
             Assert.False(Dao().ContainsSameSerieNumber(Dao().GetById(_p3)));
             SignInA();
+            Build.Save(new SurrenderedGrz { Serie = "BB", Inspector = _a, SurrenderDate = D });
             Assert.False(Dao().ContainsSameSerieNumber(bb3));
+            Current.InspectorateCode = 0;
+            Plate("BB", 3, _a, 0, null, 8);
+            Assert.True(Dao().ContainsSameSerieNumber(bb3));
         }
 
         [Fact]

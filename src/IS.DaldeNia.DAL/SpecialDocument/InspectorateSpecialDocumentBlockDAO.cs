@@ -37,7 +37,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     ((x.StartNumber <= startNumber && x.EndNumber >= startNumber)
                      || (x.StartNumber <= endNumber && x.EndNumber >= endNumber)
                      || (x.StartNumber >= startNumber && x.EndNumber <= endNumber))
-                    && x.SpecialDocumentBlock.Id == specialDocumentBlockId);
+                    && x.SpecialDocumentBlock.Id == specialDocumentBlockId && x.Id != blockId);
             if (entity != null)
             {
                 return blockId != entity.Id ? entity.InspectorateReceiptInvoiceWaybill : null;
@@ -61,6 +61,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
             if (!isLast)
             {
+                this._unitOfWork.TrackerEnabled(true);
                 throw new NotImplementedException(
                     "Нельзя удалить блок спецпродукции, т.к. выдача в инспекцию не является последней операцией");
             }
@@ -132,7 +133,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     ((x.StartNumber <= startNumber && x.EndNumber >= startNumber)
                      || (x.StartNumber <= endNumber && x.EndNumber >= endNumber)
                      || (x.StartNumber >= startNumber && x.EndNumber <= endNumber))
-                    && x.SpecialDocumentBlock.Id == specialDocumentBlockId);
+                    && x.SpecialDocumentBlock.Id == specialDocumentBlockId && x.Id != blockId);
             if (entity != null)
             {
                 return blockId != entity.Id ? entity.InspectorateReceiptInvoiceWaybill : null;

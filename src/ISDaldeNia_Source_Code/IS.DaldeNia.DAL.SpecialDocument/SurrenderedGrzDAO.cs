@@ -88,7 +88,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         public bool ContainsSameSerieNumber(SurrenderedGrz newGrz)
         {
-            return GetAll().SingleOrDefault(x => x.Serie == newGrz.Serie && x.Number.Value == newGrz.Number && x.Id != newGrz.Id) != null;
+            return GetAll().FirstOrDefault(x => x.Serie == newGrz.Serie && x.Number.HasValue && x.Number.Value == newGrz.Number && x.Id != newGrz.Id) != null;
         }
 
         public SurrenderedGrz GetBySerieNumber(string serie, int number)

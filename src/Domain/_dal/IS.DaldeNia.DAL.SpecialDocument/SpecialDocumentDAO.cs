@@ -220,121 +220,127 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     x.SpecialDocumentBlock.Id == specialDocumentBlockId).Include(x => x.SpecialDocumentState.Select(y => y.SpecialDocumentStateType)).Include(
                     x => x.SpecialDocumentState.Select(y => y.Inspector)).ToList();
             _unitOfWork.TrackerEnabled(false);
-            foreach (var document in documents)
+            try
             {
-                bool UsmtUsed;
-                using (UnitOfWork unitOfWork = new UnitOfWork(false))
+                foreach (var document in documents)
                 {
-                    UsmtUsed = new RegionOptionDAO(unitOfWork).Get(27)
-                                                              .ValueData == "1";
-                }
-
-                SpecialDocumentState currentSpecDocState = null;
-                var isWriteOffAct = WriteOffItem != null && WriteOffItem.Id != 0 && WriteOffItem.WriteOffAct.WriteOffType.Id == 3;
-
-                if (isEdit)
-                {
-                    var specialDocument = new SpecialDocumentDAO(_unitOfWork).GetById(document.Id);
-                    if (isWriteOffAct && UsmtUsed)
+                    bool UsmtUsed;
+                    using (UnitOfWork unitOfWork = new UnitOfWork(false))
                     {
-                        if (specialDocument.CurrentStateByChangedate.SpecialDocumentStateType_Id == (long)EStateId.EntrySD)
+                        UsmtUsed = new RegionOptionDAO(unitOfWork).Get(27)
+                                                                  .ValueData == "1";
+                    }
+
+                    SpecialDocumentState currentSpecDocState = null;
+                    var isWriteOffAct = WriteOffItem != null && WriteOffItem.Id != 0 && WriteOffItem.WriteOffAct.WriteOffType.Id == 3;
+
+                    if (isEdit)
+                    {
+                        var specialDocument = new SpecialDocumentDAO(_unitOfWork).GetById(document.Id);
+                        if (isWriteOffAct && UsmtUsed)
                         {
-                            if (specialDocument.ReturnStates.Where(x => x.SpecialDocumentStateType_Id == (long)EStateId.ReturnToCSReturned).FirstOrDefault().Inspector.Inspectorate_Id
-                                                      == Current.Inspectorate_Id)
+                            if (specialDocument.CurrentStateByChangedate.SpecialDocumentStateType_Id == (long)EStateId.EntrySD)
                             {
-                                foreach (var specDocState in specialDocument.ReturnStates)
+                                if (specialDocument.ReturnStates.Where(x => x.SpecialDocumentStateType_Id == (long)EStateId.ReturnToCSReturned).FirstOrDefault().Inspector.Inspectorate_Id
+                                                          == Current.Inspectorate_Id)
                                 {
-                                    new SpecialDocumentStatePlatformDAO(_unitOfWork).Delete(specDocState);
-                                    specialDocument.SpecialDocumentState.Remove(specDocState);
+                                    foreach (var specDocState in specialDocument.ReturnStates)
+                                    {
+                                        new SpecialDocumentStatePlatformDAO(_unitOfWork).Delete(specDocState);
+                                        specialDocument.SpecialDocumentState.Remove(specDocState);
+                                    }
+                                    continue;
                                 }
-                                continue;
                             }
+                            if (specialDocument.CurrentStateByChangedate.SpecialDocumentStateType_Id != (long)EStateId.EntrySD
+                                && Current.InspectorateCode != 0)
+                                throw new NotImplementedException(
+                                    string.Format("Бланк с номером {0} выдан. Операцию списания удалить нельзя.", specialDocument.SerieNumber));
+
+                            if (specialDocument.CurrentStateByChangedate.Inspector.Inspectorate_Id
+                                                          != Current.Inspectorate_Id)
+                                throw new NotImplementedException(
+                                    string.Format("Бланк с номером {0} был вовзращен на центральный склад другой инспекцией. Операцию списания удалить нельзя.",
+                                                  specialDocument.SerieNumber));
+
+                            continue;
                         }
-                        if (specialDocument.CurrentStateByChangedate.SpecialDocumentStateType_Id != (long)EStateId.EntrySD
-                            && Current.InspectorateCode != 0)
-                            throw new NotImplementedException(
-                                string.Format("Бланк с номером {0} выдан. Операцию списания удалить нельзя.", specialDocument.SerieNumber));
 
-                        if (specialDocument.CurrentStateByChangedate.Inspector.Inspectorate_Id
-                                                      != Current.Inspectorate_Id)
-                            throw new NotImplementedException(
-                                string.Format("Бланк с номером {0} был вовзращен на центральный склад другой инспекцией. Операцию списания удалить нельзя.",
-                                              specialDocument.SerieNumber));
+                        currentSpecDocState = specialDocument.SpecialDocumentState.Single(x => x.Id == specialDocument.SpecialDocumentState.OrderByDescending(u => u.ChangeDate).ThenByDescending(a => a.SpecialDocumentStateType.Level).FirstOrDefault().Id);
 
+                        new SpecialDocumentStatePlatformDAO(_unitOfWork).Delete(currentSpecDocState);
+                        specialDocument.SpecialDocumentState.Remove(currentSpecDocState);
                         continue;
                     }
 
-                    currentSpecDocState = specialDocument.SpecialDocumentState.Single(x => x.Id == specialDocument.SpecialDocumentState.OrderByDescending(u => u.ChangeDate).ThenByDescending(a => a.SpecialDocumentStateType.Level).FirstOrDefault().Id);
-
-                    new SpecialDocumentStatePlatformDAO(_unitOfWork).Delete(currentSpecDocState);
-                    specialDocument.SpecialDocumentState.Remove(currentSpecDocState);
-                    continue;
-                }
-
-                if (document.SpecialDocumentState.Count > 0)
-                {
-                    if (isWriteOffAct && UsmtUsed)
+                    if (document.SpecialDocumentState.Count > 0)
                     {
-                        SpecialDocumentState state = document.CurrentStateByChangedate;
-
-                        if (state.SpecialDocumentStateType_Id == (long)EStateId.EntrySD)
+                        if (isWriteOffAct && UsmtUsed)
                         {
-                            if (document.ReturnStates.Where(x => x.SpecialDocumentStateType_Id == (long)EStateId.ReturnToCSReturned).FirstOrDefault().Inspector.Inspectorate_Id ==
+                            SpecialDocumentState state = document.CurrentStateByChangedate;
+
+                            if (state.SpecialDocumentStateType_Id == (long)EStateId.EntrySD)
+                            {
+                                if (document.ReturnStates.Where(x => x.SpecialDocumentStateType_Id == (long)EStateId.ReturnToCSReturned).FirstOrDefault().Inspector.Inspectorate_Id ==
+                                    Current.Inspectorate_Id)
+                                {
+                                    foreach (var specDocState in document.ReturnStates)
+                                    {
+                                        new SpecialDocumentStatePlatformDAO(_unitOfWork).DeleteFromLocal(specDocState);
+                                        document.SpecialDocumentState.Remove(specDocState);
+                                    }
+                                    continue;
+                                }
+                            }
+                            if (state.SpecialDocumentStateType_Id != (long)EStateId.EntrySD
+                                && Current.InspectorateCode != 0)
+                                throw new NotImplementedException(
+                                    string.Format("Бланк с номером {0} выдан. Операцию списания удалить нельзя.", document.SerieNumber));
+
+                            if (state.Inspector.Inspectorate_Id !=
                                 Current.Inspectorate_Id)
-                            {
-                                foreach (var specDocState in document.ReturnStates)
-                                {
-                                    new SpecialDocumentStatePlatformDAO(_unitOfWork).DeleteFromLocal(specDocState);
-                                    document.SpecialDocumentState.Remove(specDocState);
-                                }
-                                continue;
-                            }
+                                throw new NotImplementedException(
+                                    string.Format("Бланк с номером {0} был вовзращен на центральный склад другой инспекцией. Операцию списания удалить нельзя.",
+                                                  document.SerieNumber));
+
+                            continue;
                         }
-                        if (state.SpecialDocumentStateType_Id != (long)EStateId.EntrySD
-                            && Current.InspectorateCode != 0)
-                            throw new NotImplementedException(
-                                string.Format("Бланк с номером {0} выдан. Операцию списания удалить нельзя.", document.SerieNumber));
 
-                        if (state.Inspector.Inspectorate_Id !=
-                            Current.Inspectorate_Id)
-                            throw new NotImplementedException(
-                                string.Format("Бланк с номером {0} был вовзращен на центральный склад другой инспекцией. Операцию списания удалить нельзя.",
-                                              document.SerieNumber));
+                        currentSpecDocState = document.CurrentState;
 
-                        continue;
-                    }
-
-                    currentSpecDocState = document.CurrentState;
-
-                    new SpecialDocumentStatePlatformDAO(_unitOfWork).DeleteFromLocal(currentSpecDocState);
-                    document.SpecialDocumentState.Remove(currentSpecDocState);
-                }
-                else
-                {
-                    if (isWriteOffAct && UsmtUsed)
-                    {
-                        if (new SpecialDocumentStatePlatformDAO(_unitOfWork).GetActiveStateByChangedate(document.Id).SpecialDocumentStateType_Id ==
-                            (long)EStateId.EntrySD)
-                        {
-                            if (new SpecialDocumentStatePlatformDAO(_unitOfWork).GetReturnStates(document.Id).Where(x => x.SpecialDocumentStateType_Id == (long)EStateId.ReturnToCSReturned).FirstOrDefault().Inspector.Inspectorate_Id == Current.Inspectorate_Id)
-                            {
-                                foreach (var specDocState in new SpecialDocumentStatePlatformDAO(_unitOfWork).GetReturnStates(document.Id))
-                                {
-                                    new SpecialDocumentStatePlatformDAO(_unitOfWork).DeleteFromLocal(specDocState);
-                                    document.SpecialDocumentState.Remove(specDocState);
-                                }
-                            }
-                        }
-                    }
-                    else
-                    {
-                        currentSpecDocState = new SpecialDocumentStatePlatformDAO(_unitOfWork).GetActiveState(document.Id);
                         new SpecialDocumentStatePlatformDAO(_unitOfWork).DeleteFromLocal(currentSpecDocState);
                         document.SpecialDocumentState.Remove(currentSpecDocState);
                     }
+                    else
+                    {
+                        if (isWriteOffAct && UsmtUsed)
+                        {
+                            if (new SpecialDocumentStatePlatformDAO(_unitOfWork).GetActiveStateByChangedate(document.Id).SpecialDocumentStateType_Id ==
+                                (long)EStateId.EntrySD)
+                            {
+                                if (new SpecialDocumentStatePlatformDAO(_unitOfWork).GetReturnStates(document.Id).Where(x => x.SpecialDocumentStateType_Id == (long)EStateId.ReturnToCSReturned).FirstOrDefault().Inspector.Inspectorate_Id == Current.Inspectorate_Id)
+                                {
+                                    foreach (var specDocState in new SpecialDocumentStatePlatformDAO(_unitOfWork).GetReturnStates(document.Id))
+                                    {
+                                        new SpecialDocumentStatePlatformDAO(_unitOfWork).DeleteFromLocal(specDocState);
+                                        document.SpecialDocumentState.Remove(specDocState);
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            currentSpecDocState = new SpecialDocumentStatePlatformDAO(_unitOfWork).GetActiveState(document.Id);
+                            new SpecialDocumentStatePlatformDAO(_unitOfWork).DeleteFromLocal(currentSpecDocState);
+                            document.SpecialDocumentState.Remove(currentSpecDocState);
+                        }
+                    }
                 }
             }
-            _unitOfWork.TrackerEnabled(true);
+            finally
+            {
+                _unitOfWork.TrackerEnabled(true);
+            }
             if (isEdit && !withoutSave)
                 _unitOfWork.SaveChanges();
         }

@@ -120,7 +120,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
                             // другой блок целиком внутри нашего
                             (x.StartNumber >= startNumber && x.EndNumber <= endNumber)) &&
-                    x.Subtype.Id == typeId);
+                    x.Subtype.Id == typeId && x.Id != blockId);
 
             if (block == null)
             {
@@ -182,7 +182,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         public  List<Platform.Core.Data.SpecialDocumentBlock> RemoveSubBlocks(List<Platform.Core.Data.SpecialDocumentBlock> list)
         {
-            return list = list.Where(x => { return !list.Exists(y => { if (x.Serie == y.Serie && x.Subtype == y.Subtype && y.StartNumber <= x.StartNumber && y.EndNumber >= x.StartNumber) { return x.Id > y.Id; } return false; }); }).ToList();
+            return list = list.Where(x => { return !list.Exists(y => { if (x.Serie == y.Serie && x.Subtype == y.Subtype && y.StartNumber <= x.StartNumber && y.EndNumber >= x.EndNumber) { return x.Id > y.Id; } return false; }); }).ToList();
            
         }
 
