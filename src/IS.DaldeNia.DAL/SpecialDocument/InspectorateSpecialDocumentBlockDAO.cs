@@ -52,19 +52,18 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             var documentDao = new SpecialDocumentDAO(_unitOfWork);
             var stateDao = new SpecialDocumentStateDAO(_unitOfWork);
 
-            //// Не считать историю изменений.
-            this._unitOfWork.TrackerEnabled(false);
-
             var isLast =
                 new InspectorateReceiptInvoiceWayBillDAO(this._unitOfWork).IsLastInspectorateReceiptInvoiceWayBill(
                     item.InspectorateReceiptInvoiceWaybill.Id, id);
 
             if (!isLast)
             {
-                this._unitOfWork.TrackerEnabled(true);
                 throw new NotImplementedException(
                     "Нельзя удалить блок спецпродукции, т.к. выдача в инспекцию не является последней операцией");
             }
+
+            //// Не считать историю изменений.
+            this._unitOfWork.TrackerEnabled(false);
 
             foreach (var subitem in
                 item.SpecialDocumentBlock.SpecialDocument.Where(
