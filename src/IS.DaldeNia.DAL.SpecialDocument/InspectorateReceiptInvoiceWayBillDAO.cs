@@ -29,9 +29,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
 		public InspectorateReceiptInvoiceWaybill GetByIdForShow(long id)
 		{
-			InspectorateReceiptInvoiceWaybill sf = DbSet.Where(x => x.Id == id).Include(x => x.InspectorateSpecialDocumentBlock.Select(e => e.SpecialDocumentBlock.Subtype)).Include(x=> x.Inspector).Include(x => x.IssueInspector).Single();
+			InspectorateReceiptInvoiceWaybill waybill = DbSet.Where(x => x.Id == id).Include(x => x.InspectorateSpecialDocumentBlock.Select(e => e.SpecialDocumentBlock.Subtype)).Include(x=> x.Inspector).Include(x => x.IssueInspector).Single();
 			_unitOfWork.DbSet<SpecialProductionRequest>().Where(x => x.InspectorateReceiptInvoiceWaybill.Id == id).Include(x => x.SpecialProductionRequestBlocks.Select(e => e.Subtype)).Include(x => x.SpecialProductionRequestBlocks.Select(y => y.SpecialProductionRequest)).ToList();
-			return sf;
+			return waybill;
 		}
 
 		public override List<InspectorateReceiptInvoiceWaybill> GetAll()

@@ -186,7 +186,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
            
         }
 
-        private IQueryable<InspectorateSpecialDocumentBlock> GetQUeryRegionBlockForWriteOff(long subtypeId, long Inspectorate_Id, long? block_Id = null)
+        private IQueryable<InspectorateSpecialDocumentBlock> GetQueryRegionBlockForWriteOff(long subtypeId, long Inspectorate_Id, long? block_Id = null)
         {
             var result = _unitOfWork.DbSet<InspectorateSpecialDocumentBlock>().Where(x =>
                 (block_Id != null && x.SpecialDocumentBlock.Id == block_Id) ||
@@ -207,7 +207,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         {
             var resultBlock = new List<SpecialDocumentBlock>();
 
-            var itemsBlock = GetQUeryRegionBlockForWriteOff(subtypeId, Inspectorate_Id, block_Id).ToList();
+            var itemsBlock = GetQueryRegionBlockForWriteOff(subtypeId, Inspectorate_Id, block_Id).ToList();
 
             itemsBlock = RemoveInspectorateSubBlocks(itemsBlock);
 

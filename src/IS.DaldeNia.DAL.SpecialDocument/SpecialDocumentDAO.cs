@@ -133,13 +133,13 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         public List<StorageRemainsView> GetStorageRemainsAllInspectorate(DateTime startDate, DateTime endDate)
         {
             var specialDocumentViews = new List<StorageRemainsView>();
-            var otitemp = new List<StorageRemainsView>();
+            var inspectorateRemains = new List<StorageRemainsView>();
 
             foreach (var e in _unitOfWork.DbSet<Inspectorate>().Where(x => x.Code != 0).ToList())
             {
-                otitemp.Clear();
-                otitemp = GetStorageRemainsInspectorate(e.Id, startDate, endDate);
-                specialDocumentViews.AddRange(otitemp);
+                inspectorateRemains.Clear();
+                inspectorateRemains = GetStorageRemainsInspectorate(e.Id, startDate, endDate);
+                specialDocumentViews.AddRange(inspectorateRemains);
             }
             return specialDocumentViews;
         }
@@ -206,9 +206,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         {
             if (!wasCheckForLastWriteOffAct && WriteOffItem.Id != 0)
             {
-                bool wasCheckForLastWriteOffAct2 =
+                bool isLastWriteOffAct =
                     new WriteOffActDAO(_unitOfWork).IsLastWriteOffAct(WriteOffItem.WriteOffAct.Id, WriteOffItem.Id);
-                if (!wasCheckForLastWriteOffAct2)
+                if (!isLastWriteOffAct)
                     throw new NotImplementedException(
                         "Нельзя удалить блок спецпродукции. Акт списания является не последним для данного блока спецпродукции, либо после списания были другие операции.");
             }
@@ -388,13 +388,13 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         /// Анализ расхода бланков
         /// </summary>
         /// <param name="inspectorate_id">ID области</param>
-        /// <param name="dateTime1">Дата начала периода</param>
-        /// <param name="dateTime2">Дата окончания периода</param>
+        /// <param name="startDate">Дата начала периода</param>
+        /// <param name="endDate">Дата окончания периода</param>
         /// <returns></returns>
-        public List<SpecDocView> GetDebit(long? inspectorate_id, DateTime dateTime1, DateTime dateTime2)
+        public List<SpecDocView> GetDebit(long? inspectorate_id, DateTime startDate, DateTime endDate)
         {
             List<SpecDocView> collection = new List<SpecDocView>();
-            dateTime2 = dateTime2.AddDays(1);
+            endDate = endDate.AddDays(1);
 
             if (inspectorate_id != null)
             {
@@ -402,7 +402,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     _unitOfWork.ExecuteQuery<SpecDocView>(
                         @"SELECT name, [State], count(*) AS Quantity FROM fnSpecialDocument({0},{1},{2}) " +
                         "GROUP BY name, [State] ORDER BY name, Quantity DESC",
-                        dateTime1, dateTime2, inspectorate_id).ToList();
+                        startDate, endDate, inspectorate_id).ToList();
             }
             else
             {

@@ -383,7 +383,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 			return listExpand;
 		}
 
-		private List<MovingOnBlockItem> GetBlock(List<SpecialDocumentReportView> listOnStartDay, List<SpecialDocumentReportView> listOnEndDay, List<SpecialDocumentReportView> listGave, List<SpecialDocumentReportView> listReceip)
+		private List<MovingOnBlockItem> GetBlock(List<SpecialDocumentReportView> listOnStartDay, List<SpecialDocumentReportView> listOnEndDay, List<SpecialDocumentReportView> listGave, List<SpecialDocumentReportView> listReceipt)
 		{
 			List<MovingOnBlockItem> result = new List<MovingOnBlockItem>();
 
@@ -400,7 +400,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 				result.Add(res);
 			}
 
-			foreach (SpecialDocumentReportView item in GetBlockFromListSpecialDocument(listReceip, true, false))
+			foreach (SpecialDocumentReportView item in GetBlockFromListSpecialDocument(listReceipt, true, false))
 			{
                 int block = result.IndexOf(result.SingleOrDefault(
                     x =>
@@ -995,9 +995,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
             if (!inspectorate_Id.HasValue)
             {
-                List<Inspectorate> inspectorats = new InspectorateDAO(_unitOfWork).GetAll().Where(x => x.Code != 0).ToList();
+                List<Inspectorate> inspectorates = new InspectorateDAO(_unitOfWork).GetAll().Where(x => x.Code != 0).ToList();
 
-                foreach (int r in inspectorats.Select(x => x.Id).ToArray())
+                foreach (int r in inspectorates.Select(x => x.Id).ToArray())
                 {
                     list.AddRange(
                         _unitOfWork.ExecuteQuery<IssuedWriteOff>(
@@ -1020,8 +1020,8 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
             if (reportType == SpecialDocumentPrintReportEnum.FormForWriteOffIssued23or63)
             {
-                List<long> t = new List<long>() { 3, 4, 5, 6 };
-                list = list.Where(x => t.Contains(x.StateTypeId)).ToList();
+                List<long> stateTypeIds = new List<long>() { 3, 4, 5, 6 };
+                list = list.Where(x => stateTypeIds.Contains(x.StateTypeId)).ToList();
             }
 
             return list;

@@ -52,10 +52,10 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             string serie, string number, string state, string regionWaybillNumber,string waybillNumber, long? id,
             int start, int limit, string sort, string search, out int count)
         {
-            var qwueryFunc = InspectorateCode == 0 ? "fnSpecialDocumentSearchForRegion" : "fnSpecialDocumentSearch"; 
+            var queryFunc = InspectorateCode == 0 ? "fnSpecialDocumentSearchForRegion" : "fnSpecialDocumentSearch"; 
             var queryParam = InspectorateCode == 0 ?  "({0},{1})" : "({0},{1},{2})";
 
-            var query = "Select * From " + qwueryFunc + queryParam;
+            var query = "Select * From " + queryFunc + queryParam;
             var   queryFilterSearch = GetQueryFilterSearch(InspectorateId, InspectorateCode, startDate, endDate, name, serie, number, state,regionWaybillNumber,waybillNumber, id);
 
             if (!string.IsNullOrWhiteSpace(search))

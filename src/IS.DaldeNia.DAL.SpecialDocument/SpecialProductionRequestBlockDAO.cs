@@ -13,7 +13,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
     public class SpecialProductionRequestBlockDAO :
         AbstractDAO<SpecialProductionRequestBlock>
     {
-        protected string errorMassage
+        protected string errorMessage
         {
             get
             {
@@ -75,7 +75,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             }
             catch (Exception e)
             {
-                throw new Exception(this.errorMassage, e);
+                throw new Exception(this.errorMessage, e);
             }
         }
 
@@ -90,7 +90,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             }
             catch (Exception e)
             {
-                throw new Exception(this.errorMassage, e);
+                throw new Exception(this.errorMessage, e);
             }
         }
     }

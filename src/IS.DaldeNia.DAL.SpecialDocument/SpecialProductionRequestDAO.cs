@@ -13,7 +13,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
     public class SpecialProductionRequestDAO
         : AbstractDAO<SpecialProductionRequest>, ISpecialProductionRequestDAO
     {
-        protected string errorMassage
+        protected string errorMessage
         {
             get
             {
@@ -58,7 +58,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             }
             catch (Exception e)
             {
-                throw new Exception(this.errorMassage, e);
+                throw new Exception(this.errorMessage, e);
             }
         }
 

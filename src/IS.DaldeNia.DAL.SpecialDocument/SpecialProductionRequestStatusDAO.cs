@@ -30,15 +30,15 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             }
         }
 
-        public List<SpecialProductionRequestStatus> GetStatusByRequestId(long equestId)
+        public List<SpecialProductionRequestStatus> GetStatusByRequestId(long requestId)
         {
-            return this.DbSet.Where(x => x.SpecialProductionRequest_Id == equestId).OrderBy(x => x.ChangeDate)
+            return this.DbSet.Where(x => x.SpecialProductionRequest_Id == requestId).OrderBy(x => x.ChangeDate)
                 .ToList();
         }
 
-        public SpecialProductionRequestStatus GetLastStatusByRequestId(long equestId)
+        public SpecialProductionRequestStatus GetLastStatusByRequestId(long requestId)
         {
-            return this.GetStatusByRequestId(equestId).Last();
+            return this.GetStatusByRequestId(requestId).Last();
         }
     }
 

@@ -37,7 +37,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             return _list.Where(x => x.IsAllowedIssue).Where(x => x.SpecialDocumentType.Id == specialDocumentTypeId).ToList();
         }
 
-        private IQueryable<Subtype> AllowedIsuueSubtypes()
+        private IQueryable<Subtype> AllowedIssueSubtypes()
         {
             return DbSetView
                             .Where(x => x.IsAllowedIssue);
@@ -47,14 +47,14 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         public Subtype GetFirstIsAllowIssue(long specialDocumentTypeId)
         {
-            return AllowedIsuueSubtypes()
+            return AllowedIssueSubtypes()
                 .Where(x => x.SpecialDocumentType.Id == specialDocumentTypeId)
                 .FirstOrDefault();
         }
 
         public List<Subtype> GetAllAllowedIssue()
         {
-            return AllowedIsuueSubtypes()
+            return AllowedIssueSubtypes()
                 .OrderBy(x => x.Name)
                 .ToList();
         }
