@@ -104,7 +104,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
 		public override void Delete(long id)
 		{
-			var reqDao = new SpecialDocumentDAO(_unitOfWork);
 			var res = GetById(id);
 			if (IsLastInspectorateReceiptInvoiceWayBill(id) == false)
 			{

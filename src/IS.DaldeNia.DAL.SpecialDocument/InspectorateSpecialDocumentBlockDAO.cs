@@ -49,7 +49,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         public override void Delete(long id)
         {
             var item = GetById(id);
-            var documentDao = new SpecialDocumentDAO(_unitOfWork);
             var stateDao = new SpecialDocumentStateDAO(_unitOfWork);
 
             var isLast =

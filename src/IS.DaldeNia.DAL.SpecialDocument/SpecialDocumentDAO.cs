@@ -349,37 +349,33 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         public List<SpecialDocumentStateHistoryView> GetNotCorrectSpecialDocument(long inspectorate_Id)
         {
-            var list = _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
+            return _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
                 "SELECT * FROM [vwSpecialDocumentStateNotCorrectState] WHERE Inspectorate_Id = {0} ORDER BY Subtype,Serie,Number",
                 inspectorate_Id).ToList();
-            return list;
         }
 
 
         public SpecialDocumentStateHistoryView GetNotCorrectSpecialDocumentById(long inspectorate_Id, long Id)
         {
-            var list = _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
+            return _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
                 "SELECT * FROM [vwSpecialDocumentStateNotCorrectState] WHERE Inspectorate_Id = {0} AND Id={1} ",
                 inspectorate_Id, Id).SingleOrDefault();
-            return list;
         }
 
 
         public List<SpecialDocumentStateHistoryView> GetNotCorrectSpecialDocumentForCentralStore(long inspectorate_Id)
         {
-            var list = _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
+            return _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
                 "SELECT * FROM [vwSpecialDocumentStateNotCorrectStateForCentralStore] WHERE Inspectorate_Id = {0} ORDER BY Subtype,Serie,Number",
                 inspectorate_Id).ToList();
-            return list;
         }
 
 
         public SpecialDocumentStateHistoryView GetNotCorrectSpecialDocumentForCentralStoreById(long inspectorate_Id, long Id)
         {
-            var list = _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
+            return _unitOfWork.ExecuteQuery<SpecialDocumentStateHistoryView>(
                 "SELECT * FROM [vwSpecialDocumentStateNotCorrectStateForCentralStore] WHERE Inspectorate_Id = {0} AND Id={1} ",
                 inspectorate_Id, Id).SingleOrDefault();
-            return list;
         }
 
         #endregion
@@ -393,7 +389,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         /// <returns></returns>
         public List<SpecDocView> GetDebit(long? inspectorate_id, DateTime startDate, DateTime endDate)
         {
-            List<SpecDocView> collection = new List<SpecDocView>();
+            List<SpecDocView> collection;
             endDate = endDate.AddDays(1);
 
             if (inspectorate_id != null)
@@ -458,7 +454,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     }
                     else
                     {
-                        throw new NotImplementedException(string.Format("Перевод в статус 'Испорчено' возможно только из статусов 'Приход' и 'Приход на центральный склад'."));
+                        throw new NotImplementedException("Перевод в статус 'Испорчено' возможно только из статусов 'Приход' и 'Приход на центральный склад'.");
                     }
             }
             else
@@ -481,7 +477,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     }
                     else
                     {
-                        throw new NotImplementedException(string.Format("Перевод в статус 'Испорчено' возможно только из статусов 'Приход' и 'Приход на центральный склад'."));
+                        throw new NotImplementedException("Перевод в статус 'Испорчено' возможно только из статусов 'Приход' и 'Приход на центральный склад'.");
                     }
             }
             _unitOfWork.SaveChanges();

@@ -21,7 +21,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		private List<SpecialDocumentReportView> GetBlockFromListSpecialDocument(List<SpecialDocumentReportView> list, bool isUnited = true,  Boolean isGroupedByPrice = false)
 		{
 			List<SpecialDocumentReportView> blocks = new List<SpecialDocumentReportView>(1000);
-			Int32 s = 0;
 			list = list.OrderBy(x => x.Subtype_Id).OrderBy(x => x.Serie).OrderBy(x => x.Number).OrderBy(x => x.InspectorateCode).ToList();
 			List<SpecialDocumentReportView> result = new List<SpecialDocumentReportView>();
 
@@ -108,7 +107,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 					if (sd.StateTypeId == 5)
 						bl.Spoiled = 1;
 					result.Add(bl);
-					s++;
 				}
 			}
 
@@ -169,7 +167,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		{
 		    List<TableForReportMoving> tableForReport = new List<TableForReportMoving>();
 		    var date = startDate.AddDays(-1);
-		    var date2 = endDate;
 		    List<SpecialDocumentReportView> onStartDay =
 		        _unitOfWork.ExecuteQuery<SpecialDocumentReportView>(
 		                "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
@@ -187,8 +184,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		            .ToList();
 
 		    var subtypes = _unitOfWork.DbSet<Subtype>().OrderBy(x => x.Name).ToList();
-		    var s1 = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
-		    var s2 = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0);
 		    List<SpecialDocumentReportView> receptAndWriteOff =
 		        _unitOfWork.ExecuteQuery<SpecialDocumentReportView>(
 		                "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},1) ORDER BY SubType,Serie,Number",
@@ -248,11 +243,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         public List<TableForReportMoving> ReportReceiptSpecialDocument(long? inspectorate_Id, DateTime startDate, DateTime endDate)
         {
             List<TableForReportMoving> tableForReport = new List<TableForReportMoving>();
-            var date = startDate.AddDays(-1);
-            var date2 = endDate;
             var subtypes = _unitOfWork.DbSet<Subtype>().OrderBy(x => x.Name).ToList();
-            var s1 = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
-            var s2 = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0);
             List<SpecialDocumentReportView> receptAndWriteOff = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},1) ORDER BY SubType,Serie,Number",
                 inspectorate_Id, new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0), new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59)).ToList();
 
@@ -277,11 +268,8 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         public List<TableForReportMoving> ReportReceiptSpecialDocumentRegion(DateTime startDate, DateTime endDate)
         {
             List<TableForReportMoving> tableForReport = new List<TableForReportMoving>();
-            var date = startDate.AddDays(-1);
             
             var subtypes = _unitOfWork.DbSet<Subtype>().OrderBy(x => x.Name).ToList();
-            var s1 = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
-            var s2 = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0);
             List<SpecialDocumentReportView> receptAndWriteOff = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("Select   Subtype_Id,Subtype,Serie,StartNumberBlock,EndNumberBlock,Count(SubType_id) as CountFN,BlockId,Price,InspectorName,WayBillOperationDate  from [fnReportSpecialDocumentBlockByRegion2]({0}, {1},1) Group by Serie,Subtype_Id,Subtype,StartNumberBlock,EndNumberBlock,BlockId,Price,InspectorName,WayBillOperationDate ",
                         new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0), new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59)).ToList();
 
@@ -355,7 +343,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		{
 			List<MovingOnBlock> listExpand = new List<MovingOnBlock>();
 
-			var s2 = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0);
 			List<SpecialDocumentReportView> onStartDay = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
                 inspectorate_Id, DateHelper.TaltatorBeginDate, DateHelper.EndOfDay(startDate.AddDays(-1))).ToList();
 			List<SpecialDocumentReportView> onEndDay = _unitOfWork.ExecuteQuery<SpecialDocumentReportView>("SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},0) ORDER BY SubType,Serie,Number",
@@ -535,9 +522,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                             new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59))
                         .ToList();
 
-                DateTime s2 = new DateTime(startDate.Year, startDate.Month, startDate.Day, 0, 0, 0);
-                DateTime s3 = new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 0);
-
                 List<SpecialDocumentReportView> receptAndWriteOff =
                     _unitOfWork.ExecuteQuery<SpecialDocumentReportView>(
                             "SELECT * FROM dbo.fnReportSpecialDocumentBlockByInspectorate ({0}, {1},{2},1) ORDER BY SubType,Serie,Number",
@@ -629,7 +613,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
 		private List<SpecialDocumentReportView> GetChildBlockCountFromListSpecialDocument(List<SpecialDocumentReportView> list)
 		{
-			Int32 s = 0;
 			List<SpecialDocumentReportView> blocks = new List<SpecialDocumentReportView>();
 
 			foreach (var sd in list)
@@ -647,7 +630,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                 bl.Sum += sd.Price;
 
 			    blocks.Add(bl);
-				s++;
 			}
 			return blocks;
 		}
