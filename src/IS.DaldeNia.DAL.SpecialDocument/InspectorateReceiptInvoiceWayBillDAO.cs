@@ -82,7 +82,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		public bool GetBusy(long wayBillId)
 		{
 			bool isBusy = false;
-			var waybill = base.DbSet.Where(x => x.Id == wayBillId && x.InspectorateSpecialDocumentBlock.Any(e => e.SpecialDocumentBlock.SpecialDocument.Any(r => r.Number >= e.StartNumber && r.Number <= e.EndNumber && r.SpecialDocumentState.Any(t => t.SpecialDocumentStateType_Id != 2 && t.Id ==
+			var waybill = base.DbSet.Where(x => x.Id == wayBillId && x.InspectorateSpecialDocumentBlock.Any(e => e.SpecialDocumentBlock.SpecialDocument.Any(r => r.Number >= e.StartNumber && r.Number <= e.EndNumber && r.SpecialDocumentState.Any(t => t.SpecialDocumentStateType_Id != (long)SpecialDocumentStateTypeEnum.OnInspectorateStorage && t.Id ==
 				r.SpecialDocumentState.OrderByDescending(u => u.ChangeDate).ThenByDescending(a => a.SpecialDocumentStateType.Level).FirstOrDefault().Id)))).ToList();
 			if (waybill.Count > 0)
 			{ isBusy = true; }
@@ -92,7 +92,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 		public List<IS.DaldeNia.Platform.Core.Data.SpecialDocument> GetBusyList(long wayBillId)
 		{
 			InspectorateReceiptInvoiceWaybill waybill = GetById(wayBillId);
-		    return this._unitOfWork.DbSet<IS.DaldeNia.Platform.Core.Data.SpecialDocument>().Where(x => x.SpecialDocumentBlock.InspectorateSpecialDocumentBlock.Any(e => e.InspectorateReceiptInvoiceWaybill.Id == wayBillId && x.Number >= e.StartNumber && x.Number <= e.EndNumber && x.SpecialDocumentState.Any(t => t.SpecialDocumentStateType_Id != 2 && t.Id ==
+		    return this._unitOfWork.DbSet<IS.DaldeNia.Platform.Core.Data.SpecialDocument>().Where(x => x.SpecialDocumentBlock.InspectorateSpecialDocumentBlock.Any(e => e.InspectorateReceiptInvoiceWaybill.Id == wayBillId && x.Number >= e.StartNumber && x.Number <= e.EndNumber && x.SpecialDocumentState.Any(t => t.SpecialDocumentStateType_Id != (long)SpecialDocumentStateTypeEnum.OnInspectorateStorage && t.Id ==
 				x.SpecialDocumentState.OrderByDescending(u => u.ChangeDate).ThenByDescending(a => a.SpecialDocumentStateType.Level).FirstOrDefault().Id))).ToList();
 
 		}

@@ -70,7 +70,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             {
                 // Если в последнем состоянии была "выдать в производстве", то для отмены предыдущего состояния нельзя устанавливать SpecialDocumentId;
                 if (subitem.CurrentState != null && subitem.CurrentState.Id != 0
-                    && subitem.CurrentState.SpecialDocumentStateType_Id == 2)
+                    && subitem.CurrentState.SpecialDocumentStateType_Id == (long)SpecialDocumentStateTypeEnum.OnInspectorateStorage)
                 {
                     stateDao.DeleteFromLocal(subitem.CurrentState);
                 }

@@ -73,7 +73,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         public bool GetChildWayBill(long wayBill_Id)
         {
             if (DbSet.Where(x => x.SpecialDocumentBlock
-                .Any(e => e.SpecialDocument.Any(r => r.SpecialDocumentState.Any(t => t.SpecialDocumentStateType_Id != 1 && t.SpecialDocumentStateType_Id != 5 &&
+                .Any(e => e.SpecialDocument.Any(r => r.SpecialDocumentState.Any(t => t.SpecialDocumentStateType_Id != (long)SpecialDocumentStateTypeEnum.OnStorage && t.SpecialDocumentStateType_Id != (long)SpecialDocumentStateTypeEnum.DeclareByUnfitness &&
                     t.Inspector.Inspectorate_Id != Current.Inspectorate_Id && t.Id == r.SpecialDocumentState
                         .OrderByDescending(u => u.SpecialDocumentStateType.Level)
                         .FirstOrDefault().Id))) && x.Id == wayBill_Id).ToList().Count > 0)

@@ -32,7 +32,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                 .Where(x => (block_Id != null && x.SpecialDocumentBlock.Id == block_Id) || (x.SpecialDocumentBlock.Subtype_Id == subtypeId && x.InspectorateReceiptInvoiceWaybill.Inspector.Inspectorate_Id == Inspectorate_Id
                     && x.SpecialDocumentBlock.SpecialDocument.Any(y =>
                     y.SpecialDocumentState.FirstOrDefault(z =>
-                        (z.SpecialDocumentStateType_Id == 2 || z.SpecialDocumentStateType_Id == 5)
+                        (z.SpecialDocumentStateType_Id == (long)SpecialDocumentStateTypeEnum.OnInspectorateStorage || z.SpecialDocumentStateType_Id == (long)SpecialDocumentStateTypeEnum.DeclareByUnfitness)
                         && z.Id == y.SpecialDocumentState
                             .OrderByDescending(u => u.ChangeDate).ThenByDescending(a => a.SpecialDocumentStateType.Level)
                             .FirstOrDefault().Id
