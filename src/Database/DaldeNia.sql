@@ -226,13 +226,13 @@ LANGUAGE sql STABLE AS $$
     ORDER BY s.specialdocument_id, s.changedate DESC, t.level DESC, s.id DESC
 $$;
 
--- issue 6: write-off acts
+-- Write-off acts
 -- The register of write-off acts (WriteOffActViewDAO): an act with the inspectorate of its inspector.
 CREATE VIEW vwWriteOffAct AS
 SELECT a.Id, i.Inspectorate_Id, a.Number, a.OperationDate
 FROM WriteOffActSet a
 JOIN InspectorSet i ON i.Id = a.Inspector_Id;
--- issue 9: reports on an inspectorate's forms (SpecialDocumentReportDAO, first half)
+-- Reports on an inspectorate's forms (SpecialDocumentReportDAO)
 -- A document belongs to the inspectorate of the inspector of its state; a NULL inspectorate means all of them.
 -- StateType is the kind of a state in the reports: 3 transferred to a trading organization, 4 given out, declared
 -- unfit or given into production (state types 4, 5, 7), 5 written off (6); otherwise the state type id.
@@ -402,7 +402,7 @@ LANGUAGE sql AS $$
     SELECT * FROM fnReportSpecialDocumentMoving(p_inspectorate_id, p_start, p_end, p_subtype_id) WHERE StateTypeId IN (3, 4, 7)
 $$;
 
--- issue 5: register of documents, storage remains, state history, documents in a wrong state, forms by car
+-- Register of documents, storage remains, state history, documents in a wrong state, forms by car
 -- The last inspectorate receipt waybill that gave each document out up to a date, with its recipient's inspectorate.
 CREATE FUNCTION fnSpecialDocumentWaybill(p_date timestamp)
 RETURNS TABLE (SpecialDocument_Id bigint, Number text, Inspectorate_Id bigint)
@@ -546,10 +546,10 @@ LANGUAGE sql STABLE AS $$
     WHERE o.car_id = p_car_id AND o.operationdate <= p_date
 $$;
 
--- issue 10: reports on the region's forms (SpecialDocumentReportDAO, second half)
+-- Reports on the region's forms (SpecialDocumentReportDAO)
 -- The region's documents are those of the blocks received on region receipt waybills; its central office is the
 -- inspectorate of code 0. Each function reads a document's states within [from, to] (callers pass TaltatorBeginDate as
--- "from" for the state on a day). StateType is the kind of a state, as in issue 9's functions: 3 transferred, 4 given
+-- "from" for the state on a day). StateType is the kind of a state, as in the inspectorate's reports: 3 transferred, 4 given
 -- out, declared unfit or given into production (types 4, 5, 7), 5 written off (6); otherwise the state type id.
 
 -- Journal of the region's receipts: one row per block of a region receipt waybill dated within the period.

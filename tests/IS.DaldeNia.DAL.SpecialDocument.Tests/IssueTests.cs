@@ -9,7 +9,7 @@ using SD = IS.DaldeNia.Platform.Core.Data.SpecialDocument;
 
 namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 {
-    /// <summary>Issue to inspectorates: waybills and their block rows (issue 4).</summary>
+    /// <summary>Issue to inspectorates: waybills and their block rows.</summary>
     public class IssueTests : DbTest
     {
         private static readonly DateTime D1 = Build.Day.AddDays(1), D2 = Build.Day.AddDays(2);

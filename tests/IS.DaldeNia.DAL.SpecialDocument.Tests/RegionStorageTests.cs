@@ -8,7 +8,7 @@ using Xunit;
 
 namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 {
-    /// <summary>Issue 3: blocks and region receipt waybills on the region's storage.</summary>
+    /// <summary>Blocks and region receipt waybills on the region's storage.</summary>
     public class RegionStorageTests : DbTest
     {
         private static long[] Ids<T>(IEnumerable<T> rows, Func<T, long> id) => rows.Select(id).OrderBy(x => x).ToArray();

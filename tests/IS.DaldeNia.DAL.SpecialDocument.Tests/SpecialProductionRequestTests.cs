@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 {
-    /// <summary>Issue 8. Requests: r1 ("9", inspectorate a), r2 ("x12", b), r3 ("10", a, answered by waybill w).</summary>
+    /// <summary>Requests: r1 ("9", inspectorate a), r2 ("x12", b), r3 ("10", a, answered by waybill w).</summary>
     public class SpecialProductionRequestTests : DbTest
     {
         private readonly Inspector _a, _b;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace IS.DaldeNia.DAL.SpecialDocument.Tests
 {
-    /// <summary>Issue 7. Plates: p1 (a, AA 1, day-2, op 7), p2 (a, AA 2, day, act, op 7), p3 (b, BB 3, day-1, op 8).</summary>
+    /// <summary>Plates: p1 (a, AA 1, day-2, op 7), p2 (a, AA 2, day, act, op 7), p3 (b, BB 3, day-1, op 8).</summary>
     public class SurrenderedGrzTests : DbTest
     {
         private static readonly DateTime D = Build.Day;
